@@ -1,0 +1,10 @@
+namespace TorvaRen.SYDALOR.Models.Stocks
+{
+    /// <summary>
+    /// Licence-plate code offered for picking.
+    /// </summary>
+    public class MatriculaPicking
+    {
+        public string CodMatricula { get; set; }
+    }
+}

@@ -1,0 +1,117 @@
+using TorvaRen.SYDALOR.Helpers;
+using TorvaRen.SYDALOR.Models.Fabricacion;
+using TorvaRen.SYDALOR.Services;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Syncfusion.DataSource.Extensions;
+using Xamarin.Forms;
+
+namespace TorvaRen.SYDALOR.ViewModels.Fabricacion
+{
+    /// <summary>
+    /// View model that reloads one production order to show its materials.
+    /// </summary>
+    public class OrdenFabricacionMaterialesViewModel : BaseViewModel
+    {
+        public Command RefreshItemsSelectedCommand { get; set; }
+
+        private TorvaRen.SYDALOR.Models.Fabricacion.OrdenFabricacion _ordenSeleccionada;
+
+        #region PROPIEDADES PUBLICAS
+
+        public TorvaRen.SYDALOR.Models.Fabricacion.OrdenFabricacion OrdenSeleccionada
+        {
+            get
+            {
+                return _ordenSeleccionada;
+            }
+
+            set
+            {
+                _ordenSeleccionada = value;
+                OnPropertyChanged("OrdenSeleccionada");
+            }
+        }
+        #endregion
+
+        #region CONSTRUCTORES
+
+        /// <summary>
+        /// Parameterless form leaves the selected order null until one is assigned.
+        /// </summary>
+        public OrdenFabricacionMaterialesViewModel() : base(null)
+        {
+            RefreshItemsSelectedCommand = new Command(async () => await ExecuteRefreshItemsSelectedCommand());
+        }
+
+        /// <summary>
+        /// A null order becomes an empty one, so a refresh reads its fields without a null check.
+        /// </summary>
+        public OrdenFabricacionMaterialesViewModel(TorvaRen.SYDALOR.Models.Fabricacion.OrdenFabricacion ordenSeleccionada) : base(null)
+        {
+            RefreshItemsSelectedCommand = new Command(async () => await ExecuteRefreshItemsSelectedCommand());
+
+            if (ordenSeleccionada != null)
+            {
+                _ordenSeleccionada = ordenSeleccionada;
+            }
+            else
+            {
+                _ordenSeleccionada = new TorvaRen.SYDALOR.Models.Fabricacion.OrdenFabricacion();
+            }
+        }
+
+        #endregion
+
+        #region METODOS ASINCRONOS
+
+        /// <summary>
+        /// Reloads the selected order and sets SinRegistros when the order has no materials.
+        /// </summary>
+        private async Task ExecuteRefreshItemsSelectedCommand()
+        {
+            if (IsBusy)
+                return;
+            IsBusy = true;
+            IsVisible = Device.RuntimePlatform == "UWP" ? IsBusy : false;
+
+            try
+            {
+                TorvaRen.SYDALOR.Models.Fabricacion.OrdenFabricacion OrdenActual = _ordenSeleccionada;
+                OrdenSeleccionada = null;
+                FabricacionService FabricacionService = new FabricacionService();
+                // FechaInicio.Value throws when the order has no start date. The same date is sent
+                // as both bounds so the search covers that one day.
+                ResponseOrdenFabricacion response = await FabricacionService.GetOrdenesFabricacion(OrdenActual.IDOrden, OrdenActual.FechaInicio.Value, OrdenActual.FechaInicio.Value);
+                if (response.IsSuccess)
+                {
+                    // Index 0 throws on an empty result; the catch block then shows the error with
+                    // the selection already cleared.
+                    OrdenSeleccionada = response.Ordenes.OrderBy(x => x.NOrden).ToObservableCollection()[0];
+
+                    if (OrdenSeleccionada != null && OrdenSeleccionada.Materiales != null && OrdenSeleccionada.Materiales.Count > 0)
+                        SinRegistros = false;
+                    else
+                        SinRegistros = true;
+                }
+                else
+                {
+                    SinRegistros = true;
+                }
+            }
+            catch (Exception e)
+            {
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(e);
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Opps!! Error", e.Message, "OK");
+            }
+            finally
+            {
+                IsBusy = false;
+                IsVisible = Device.RuntimePlatform == "UWP" ? IsBusy : false;
+            }
+        }
+
+        #endregion
+    }
+}
