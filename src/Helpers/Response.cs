@@ -108,4 +108,34 @@ namespace TorvaRen.SYDALOR.Helpers
     {
         public List<Models.ParametrosGlobales> Parametros { get; set; }
     }
+    /// <summary>
+    /// Login answer: the user (first row), the user's companies and the screens the user may open.
+    /// </summary>
+    public class ResponseUsuario : Response
+    {
+        public List<User> Usuarios { get; set; }
+
+        public List<UserEmpresas> EmpresasUsuario { get; set; }
+
+        public List<UserPantallas> PantallasUsuario { get; set; }
+    }
+    public class ResponseUsuarioSYDALOR : Response
+    {
+        public List<UsuariosSYDALOR> Registros { get; set; }
+    }
+    /// <summary>
+    /// Transfers return only the success flag and message.
+    /// </summary>
+    public class ResponseTransferencia : Response
+    {
+
+    }
+    public class ResponseSolicitudesTransferencia : Response
+    {
+        public List<Solicitud> SolicitudesTransferencia { get; set; }
+    }
+    public class ResponseSolicitudesTransferenciaAlmacenada : Response
+    {
+        public List<SolicitudTransferenciaAlmacenada> SolicitudesTransferencia { get; set; }
+    }
 }

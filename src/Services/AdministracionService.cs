@@ -1,5 +1,6 @@
 using TorvaRen.SYDALOR.Helpers;
 using TorvaRen.SYDALOR.Models;
+using Configuracion = TorvaRen.SYDALOR.Helpers.Configuracion;
 using TorvaRen.SYDALOR.Models.Administracion;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;

@@ -4,6 +4,7 @@ using System.Text;
 using System.Threading.Tasks;
 using TorvaRen.SYDALOR.Helpers;
 using TorvaRen.SYDALOR.Models;
+using Configuracion = TorvaRen.SYDALOR.Helpers.Configuracion;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 

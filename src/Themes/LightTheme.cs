@@ -9,11 +9,19 @@ namespace TorvaRen.SYDALOR.Themes
         {
             // On duplicate keys the dictionary merged last wins, so this order decides which
             // definition applies.
-            MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri("Themes/Colors.xaml", UriKind.Relative) });
-            MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri("Themes/Theme.xaml", UriKind.Relative) });
-            MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri("Themes/Styles/Buttons.xaml", UriKind.Relative) });
-            MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri("Themes/Styles/InputFields.xaml", UriKind.Relative) });
-            MergedDictionaries.Add(new ResourceDictionary() { Source = new Uri("Themes/Styles/NavigationBar.xaml", UriKind.Relative) });
+            Fusionar(new Colors());           // Themes/Colors.xaml
+            Fusionar(new Theme());            // Themes/Theme.xaml
+            Fusionar(new Buttons());          // Themes/Styles/Buttons.xaml
+            Fusionar(new InputFields());      // Themes/Styles/InputFields.xaml
+            Fusionar(new NavigationBar());    // Themes/Styles/NavigationBar.xaml
+        }
+
+        // The keys are copied into this dictionary itself, because the indexer used from code
+        // (Application.Current.Resources["..."], Resources["..."]) only sees one merged level.
+        void Fusionar(ResourceDictionary diccionario)
+        {
+            foreach (var recurso in diccionario)
+                this[recurso.Key] = recurso.Value;
         }
     }
 }

@@ -1,7 +1,6 @@
 using TorvaRen.SYDALOR.Helpers;
 using TorvaRen.SYDALOR.Models;
 using TorvaRen.SYDALOR.Services;
-using TorvaRen.SYDALOR.Services_de_Aplicacion;
 using TorvaRen.SYDALOR.Views;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json.Linq;

@@ -2,7 +2,6 @@ using TorvaRen.SYDALOR.Helpers;
 using TorvaRen.SYDALOR.Interfaces;
 using TorvaRen.SYDALOR.Models;
 using TorvaRen.SYDALOR.Services;
-using TorvaRen.SYDALOR.Services_de_Aplicacion;
 using TorvaRen.SYDALOR.Views;
 using Newtonsoft.Json;
 using System;

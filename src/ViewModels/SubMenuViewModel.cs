@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using TorvaRen.SYDALOR.Globals;
 using TorvaRen.SYDALOR.Helpers;
 using TorvaRen.SYDALOR.Models;
 using TorvaRen.SYDALOR.Models.Stocks;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TorvaRen.SYDALOR.Models;
+using Configuracion = TorvaRen.SYDALOR.Helpers.Configuracion;
 using TorvaRen.SYDALOR.ViewModels;
 using TorvaRen.SYDALOR.Helpers;
 using Xamarin.Forms;

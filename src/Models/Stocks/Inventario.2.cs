@@ -7,7 +7,7 @@ namespace TorvaRen.SYDALOR.Models.Stocks
     /// Inventory count line kept locally and exchanged with the service; IDRegistro is the SQLite
     /// key.
     /// </summary>
-    public class Inventario
+    public partial class Inventario
     {
         [PrimaryKey]
         public int IDRegistro { get; set; }

@@ -7,22 +7,13 @@ namespace TorvaRen.SYDALOR.Models.Stocks
     /// One pending inventory count line; the grid's column MappingName values must match these
     /// property names exactly.
     /// </summary>
-    public class Inventario
+    public partial class Inventario
     {
-        public int IDRegistro { get; set; }
-        public string IDAlmacen { get; set; }
-        public string IDArticulo { get; set; }
-        public string IDUbicacion { get; set; }
-        public DateTime FechaInventario { get; set; }
         public int IDPropietario { get; set; }
-        public string Matricula { get; set; }
         public string IDEstado { get; set; }
         public string IDSituacion { get; set; }
-        public decimal Cantidad { get; set; }
         public int EnvioTerminado { get; set; }
         public int Linea { get; set; }
-        public string Lote { get; set; }
-        public DateTime FechaCaducidad { get; set; }
         public string Partida { get; set; }
         public string Nombre { get; set; }
     }

@@ -1,4 +1,3 @@
-using TorvaRen.SYDALOR.Models.Articulos;
 using TorvaRen.SYDALOR.Models.Stocks;
 using System;
 using System.Collections.ObjectModel;
@@ -9,7 +8,7 @@ namespace TorvaRen.SYDALOR.ViewModels.Stocks
     /// Data for an inventory count: warehouses, locations, the pending detail lines and the count
     /// date.
     /// </summary>
-    public class InventarioViewModel : BaseViewModel
+    public partial class InventarioViewModel : BaseViewModel
     {
         private ObservableCollection<Almacen> almacenesCollection;
         private ObservableCollection<Ubicacion> ubicacionesCollection;

@@ -11,15 +11,15 @@ namespace TorvaRen.SYDALOR.ViewModels.Stocks
     /// Holds the grid's bound collection; the page reads and writes DetalleInventarioPendiente
     /// directly.
     /// </summary>
-    public class InventarioViewModel : BaseViewModel
+    public partial class InventarioViewModel : BaseViewModel
     {
         #region Services
         private StocksService _apiService;
         #endregion
 
         //Propiedades
-        private ObservableCollection<Registros> _almacenes;
-        public ObservableCollection<Registros> Almacenes
+        private ObservableCollection<Almacen> _almacenes;
+        public ObservableCollection<Almacen> Almacenes
         {
             get { return _almacenes; }
             set { SetValue(ref _almacenes, value); }
@@ -41,26 +41,6 @@ namespace TorvaRen.SYDALOR.ViewModels.Stocks
                 {
                     _IDAlmacen = value;
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IDAlmacen)));
-                }
-            }
-        }
-
-        private ObservableCollection<Inventario> _detalleInventarioPendiente;
-        public ObservableCollection<Inventario> DetalleInventarioPendiente
-        {
-            get
-            {
-                return _detalleInventarioPendiente;
-            }
-
-            set
-            {
-                // Replacing the collection, not editing it, is what makes the grid reload;
-                // assigning null empties the grid.
-                if (_detalleInventarioPendiente != value)
-                {
-                    _detalleInventarioPendiente = value;
-                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DetalleInventarioPendiente)));
                 }
             }
         }

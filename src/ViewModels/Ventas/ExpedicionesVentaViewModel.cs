@@ -1,4 +1,3 @@
-using TorvaRen.SYDALOR.Globals;
 using TorvaRen.SYDALOR.Helpers;
 using TorvaRen.SYDALOR.Models.Ventas;
 using TorvaRen.SYDALOR.Views.Ventas;

@@ -1,5 +1,3 @@
-using TorvaRen.Models.EmbeddedSettings;
-using TorvaRen.Models.EmbeddedTables;
 using Syncfusion.SfAutoComplete.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

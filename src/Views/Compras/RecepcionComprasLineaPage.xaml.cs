@@ -14,9 +14,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Syncfusion.DataSource.Extensions;
 using TorvaRen.SYDALOR.Models.Stocks;
-using TorvaRen.SYDALOR.Models.Internalitzacion;
-using TorvaRen.SYDALOR.Models.Stock;
-using TorvaRen.SYDALOR.Views.Recepcion;
 using TorvaRen.SYDALOR.ViewModels.Compras;
 using TorvaRen.SYDALOR.Interfaces;
 

@@ -1,5 +1,4 @@
 using TorvaRen.SYDALOR.Interfaces;
-using TorvaRen.SYDALOR.Models.Base;
 using TorvaRen.SYDALOR.Models.Compras;
 using TorvaRen.SYDALOR.ViewModels.Compras;
 using Syncfusion.ListView.XForms;
@@ -444,7 +443,7 @@ namespace TorvaRen.SYDALOR.Views.Compras
                 if (bCerrar)
                 {
                     //Eliminamos las lineas sin tramitar
-                    await comprasService.SetEliminarLineasRecepcionTerminal();
+                    await comprasService.SetEliminarLineasRecepcionTerminal(0);
                 }
             }
             else

@@ -1,14 +1,11 @@
 using TorvaRen.SYDALOR.Models;
 using TorvaRen.SYDALOR.Models.Compras;
 using TorvaRen.SYDALOR.Models.Stocks;
-using TorvaRen.SYDALOR.Utils;
 using TorvaRen.SYDALOR.ViewModels.Stocks;
 using Microsoft.AppCenter.Crashes;
 using Syncfusion.XForms.Buttons;
 using System;
 using Xamarin.Forms;
-
-using static TorvaRen.SYDALOR.Utils.Enumeracion;
 
 namespace TorvaRen.SYDALOR.Views.Stocks
 {

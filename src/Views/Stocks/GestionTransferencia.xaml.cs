@@ -5,7 +5,6 @@ using TorvaRen.SYDALOR.ViewModels.Stocks;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
-using Plugin.DeviceInfo;
 using Syncfusion.Data.Extensions;
 using System;
 using System.Linq;

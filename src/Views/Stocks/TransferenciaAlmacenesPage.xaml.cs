@@ -15,7 +15,6 @@ using TorvaRen.SYDALOR.Helpers;
 using TorvaRen.SYDALOR.Interfaces;
 using TorvaRen.SYDALOR.Services;
 using TorvaRen.SYDALOR.Models.Stocks;
-using TorvaRen.SYDALOR.Models.General;
 
 namespace TorvaRen.SYDALOR.Views.Stocks
 {

@@ -2,7 +2,6 @@ using TorvaRen.SYDALOR.Helpers;
 using TorvaRen.SYDALOR.Interfaces;
 using TorvaRen.SYDALOR.Models.Stocks;
 using TorvaRen.SYDALOR.Models.Ventas;
-using TorvaRen.SYDALOR.Resources;
 using TorvaRen.SYDALOR.Services;
 using TorvaRen.SYDALOR.ViewModels.Compras;
 using TorvaRen.SYDALOR.ViewModels.Ventas;

@@ -1,6 +1,5 @@
 using TorvaRen.SYDALOR.Models.Stocks;
 using TorvaRen.SYDALOR.ViewModels.Ventas;
-using TorvaRen.SYDALOR.Views.Configuracion;
 using Syncfusion.SfNumericTextBox.XForms;
 using System;
 using System.Collections.ObjectModel;

@@ -1,0 +1,42 @@
+// Stand-in for Syncfusion.XForms.TextInputLayout.SfTextInputLayout (Syncfusion.Core.XForms): a
+// ContentView whose content is the input view (Entry, combo, numeric box...) with its hint.
+using Xamarin.Forms;
+
+namespace Syncfusion.XForms.TextInputLayout
+{
+    public enum ContainerType
+    {
+        Filled,
+        Outlined,
+        None
+    }
+
+    [ContentProperty(nameof(InputView))]
+    public class SfTextInputLayout : ContentView
+    {
+        public static readonly BindableProperty HintProperty =
+            BindableProperty.Create(nameof(Hint), typeof(string), typeof(SfTextInputLayout), string.Empty);
+
+        public static readonly BindableProperty ContainerTypeProperty =
+            BindableProperty.Create(nameof(ContainerType), typeof(ContainerType), typeof(SfTextInputLayout), ContainerType.Filled);
+
+        public string Hint
+        {
+            get => (string)GetValue(HintProperty);
+            set => SetValue(HintProperty, value);
+        }
+
+        public ContainerType ContainerType
+        {
+            get => (ContainerType)GetValue(ContainerTypeProperty);
+            set => SetValue(ContainerTypeProperty, value);
+        }
+
+        /// <summary>The input view; it is the layout's Content, so it is in the visual tree.</summary>
+        public View InputView
+        {
+            get => Content;
+            set => Content = value;
+        }
+    }
+}
