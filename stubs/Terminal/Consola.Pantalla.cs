@@ -66,7 +66,7 @@ namespace Terminal
                 if (nombre != null) sb.Append(' ').Append(nombre);
                 if (pista != null) sb.Append(" [").Append(pista).Append(']');
                 if (valor != null) sb.Append(": ").Append(valor);
-                else if (texto != null && pista == null) sb.Append(": ").Append(texto);
+                else if (texto != null) sb.Append(": ").Append(texto);
                 if (e is VisualElement ve && !ve.IsEnabled) sb.Append(" (desactivado)");
                 if (e is VisualElement vf && vf == _consola._foco) sb.Append(" (foco)");
                 if (Tocable(e)) sb.Append(" (tocable)");
@@ -120,7 +120,7 @@ namespace Terminal
                         Agregar(c, nivel, Tipo(c), SiNo(c.IsChecked), pista);
                         return;
                     case DatePicker d:
-                        Agregar(d, nivel, Tipo(d), d.Date.ToString(string.IsNullOrEmpty(d.Format) ? "d" : d.Format), pista);
+                        Agregar(d, nivel, Tipo(d), Fecha(d), pista);
                         return;
                     case TimePicker t:
                         Agregar(t, nivel, Tipo(t), DateTime.Today.Add(t.Time).ToString(string.IsNullOrEmpty(t.Format) ? "t" : t.Format), pista);
@@ -166,16 +166,10 @@ namespace Terminal
                 {
                     // Items made by BindableLayout: the children are the realized items.
                     var lista = NuevaLista(capa, nivel);
-                    var fuente = BindableLayout.GetItemsSource(capa).Cast<object>().ToList();
                     int n = 0;
                     foreach (var hijo in capa.Children)
-                    {
-                        if (!hijo.IsVisible)
-                            continue;
-                        n++;
-                        var item = HacerItem(lista, n, n - 1 < fuente.Count ? fuente[n - 1] : hijo.BindingContext, hijo, nivel, false);
-                        item.Elemento = hijo;
-                    }
+                        if (hijo.IsVisible)
+                            HacerItem(lista, ++n, hijo.BindingContext, hijo, nivel, false);
                     return;
                 }
 
@@ -199,15 +193,11 @@ namespace Terminal
                     for (int g = 0; g < celdas.Count; g++)
                     {
                         var grupo = celdas.GetGroup(g);
-                        var cabecera = celdas[g];
-                        var textoGrupo = TextoDeCelda(cabecera, nivel + 1, out _);
+                        var cabecera = grupo.HeaderContent;
+                        var textoGrupo = cabecera != null ? TextoDeCelda(cabecera, nivel + 1, out _) : Convert.ToString(grupo.BindingContext, CultureInfo.CurrentCulture);
                         Nodos.Add(new Nodo { Elemento = cabecera, Linea = new string(' ', 4 + 2 * nivel) + "— " + textoGrupo + " —", Texto = textoGrupo, Nivel = nivel + 1 });
                         for (int i = 0; i < grupo.Count; i++)
-                        {
-                            var celda = grupo[i];
-                            var item = HacerItemCelda(lista, ++n, celda, nivel, lv);
-                            item.Numero = n;
-                        }
+                            HacerItemCelda(lista, ++n, grupo[i], nivel, lv);
                     }
                     return;
                 }
@@ -338,6 +328,17 @@ namespace Terminal
         static string Tipo(Element e) => e.GetType().Name;
 
         static string SiNo(bool valor) => valor ? "sí" : "no";
+
+        /// <summary>
+        /// The date as the picker shows it. A format that is no valid .NET format (e.g. " ", how
+        /// an empty nullable picker hides its date) is shown as its literal text.
+        /// </summary>
+        static string Fecha(DatePicker d)
+        {
+            var formato = string.IsNullOrEmpty(d.Format) ? "d" : d.Format;
+            try { return d.Date.ToString(formato); }
+            catch (FormatException) { return formato.Trim(); }
+        }
 
         static string Fuente(ImageSource fuente)
         {

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -45,7 +46,7 @@ namespace Terminal
         readonly List<object> _dialogos = new List<object>();
         readonly List<string> _errores = new List<string>();
         readonly List<string> _hudVistos = new List<string>();
-        readonly HashSet<VisualElement> _enganchados = new HashSet<VisualElement>();
+        readonly ConditionalWeakTable<VisualElement, object> _enganchados = new ConditionalWeakTable<VisualElement, object>();
         TaskCompletionSource<string> _camara;
         VisualElement _foco;
         string _hud;
@@ -145,7 +146,7 @@ namespace Terminal
                     case "quit":
                     case "exit":
                         Terminada = true;
-                        return "(terminal apagada)";
+                        return "(terminal apagada)\n";
                     case "esperar":
                     case "wait":
                         if (resto.Length > 0)
@@ -314,8 +315,11 @@ namespace Terminal
 
         void Enganchar(Element elemento)
         {
-            if (elemento is VisualElement ve && _enganchados.Add(ve))
+            if (elemento is VisualElement ve && !_enganchados.TryGetValue(ve, out _))
+            {
+                _enganchados.Add(ve, null);
                 ve.FocusChangeRequested += CambioDeFoco;
+            }
         }
 
         void CambioDeFoco(object sender, VisualElement.FocusRequestArgs e)

@@ -74,6 +74,10 @@ namespace TorvaRen.SYDALOR.Tests
         public string ConfigurarUrl(string url = null) =>
             Ejecutar("tocar imgLogo", "escribir \"URL Servidor API\" " + (url ?? UrlApi), "tocar Guardar Configuracion");
 
+        /// <summary>From the login page: types the user and password and taps ACCEDER.</summary>
+        public string Entrar(string usuario, string password) =>
+            Ejecutar("escribir Email " + usuario, "escribir PasswordEntry " + password, "tocar ACCEDER");
+
         /// <summary>Waits for the app's pending work and returns the screen.</summary>
         public string Esperar()
         {
