@@ -292,16 +292,31 @@ namespace Terminal
             static string Resumen(List<Nodo> partes) =>
                 string.Join(" | ", partes.Where(p => p.Lista == null && !p.EsLista && !string.IsNullOrWhiteSpace(p.Texto)).Select(p => p.Texto.Trim()));
 
+            /// <summary>
+            /// Views made from item templates, per list and item: a renderer realizes an item's view
+            /// once and keeps it, so printing the screen again must not make a new one (what the app
+            /// hooked on the first, e.g. a tap on a swipe view, would be lost).
+            /// </summary>
+            static readonly System.Runtime.CompilerServices.ConditionalWeakTable<BindableObject, System.Runtime.CompilerServices.ConditionalWeakTable<object, Dictionary<DataTemplate, View>>> _realizadas =
+                new System.Runtime.CompilerServices.ConditionalWeakTable<BindableObject, System.Runtime.CompilerServices.ConditionalWeakTable<object, Dictionary<DataTemplate, View>>>();
+
             public static View Plantilla(DataTemplate plantilla, object item, BindableObject contenedor)
             {
                 if (plantilla is DataTemplateSelector selector)
                     plantilla = selector.SelectTemplate(item, contenedor);
                 if (plantilla == null)
                     return null;
+                var realizadas = item == null ? null : _realizadas.GetOrCreateValue(contenedor).GetOrCreateValue(item);
+                if (realizadas != null && realizadas.TryGetValue(plantilla, out var hecha))
+                    return hecha;
                 var contenido = plantilla.CreateContent();
                 var vista = contenido as View ?? (contenido as ViewCell)?.View;
                 if (vista != null)
+                {
                     vista.BindingContext = item;
+                    if (realizadas != null)
+                        realizadas[plantilla] = vista;
+                }
                 return vista;
             }
 
@@ -429,7 +444,9 @@ namespace Terminal
         static void Nombres(Page pagina, Dictionary<object, string> nombres)
         {
             for (var t = pagina.GetType(); t != null && t.Assembly != typeof(Page).Assembly; t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                // XAML's x:Name fields (generated) first: code-behind fields may hold the same element.
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .OrderBy(f => f.IsDefined(typeof(System.CodeDom.Compiler.GeneratedCodeAttribute), false) ? 0 : 1))
                     if (typeof(Element).IsAssignableFrom(f.FieldType) && f.GetValue(pagina) is Element e && e != pagina && !nombres.ContainsKey(e))
                         nombres[e] = f.Name;
         }
@@ -623,6 +640,14 @@ namespace Terminal
             Nodo nodo = todos.FirstOrDefault(n => Igual(n.Nombre, referencia) && n.Elemento != null)
                 ?? todos.FirstOrDefault(n => Igual(n.Texto, referencia) && PuedeTocarse(n))
                 ?? todos.FirstOrDefault(n => Igual(n.Pista, referencia) && PuedeTocarse(n));
+            int espacio = referencia.LastIndexOf(' ');
+            if (nodo == null && espacio > 0 && int.TryParse(referencia.Substring(espacio + 1), out int numero))
+            {
+                // "<name or text> N": that part of item N of a list (a button repeated in every item).
+                var parte = referencia.Substring(0, espacio).Trim();
+                nodo = todos.FirstOrDefault(n => n.Lista != null && n.Lista.Numero == numero && n.Numero == 0
+                    && (Igual(n.Nombre, parte) || Igual(n.Texto, parte)) && PuedeTocarse(n));
+            }
             if (nodo == null)
             {
                 var boton = vista.Barra.FirstOrDefault(t => Igual(t.Text, referencia));

@@ -23,7 +23,7 @@ namespace Terminal
 @"Órdenes (una por línea; <control> es el x:Name, el texto de ayuda o el texto que se ve; con espacios, entre comillas):
   escribir <control> <texto>    teclea el texto en una entrada, caja numérica, combo, interruptor (si/no), fecha...
   intro [<control>]             pulsa Intro/Hecho en el control (o en el que tiene el foco)
-  tocar <nombre o texto>        toca un botón, botón de imagen, elemento de la barra o elemento tocable
+  tocar <nombre o texto> [N]    toca un botón, botón de imagen, elemento de la barra o elemento tocable (con N: el del elemento N de una lista)
   elegir [<lista>] <N>          elige el elemento N de una lista, combo, autocompletar o selector
   doble [<lista>] <N>           doble toque en el elemento N
   mantener [<lista>] <N>        pulsación larga en el elemento N (lista o rejilla)

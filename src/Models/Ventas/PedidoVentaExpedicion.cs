@@ -1,5 +1,6 @@
 using System;
 using SQLite;
+using TorvaRen.SYDALOR.Helpers;
 
 namespace TorvaRen.SYDALOR.Models.Ventas
 {
@@ -25,6 +26,8 @@ namespace TorvaRen.SYDALOR.Models.Ventas
 
         public string IDArticulo { get; set; }
 
+        public string DescArticulo { get; set; }
+
         public string IDAlmacen { get; set; }
         public double Cantidad { get; set; }
 
@@ -45,5 +48,21 @@ namespace TorvaRen.SYDALOR.Models.Ventas
         public bool GestionStockPorLotes { get; set; }
 
         public bool GestionStockPorNSerie { get; set; }
+        #region Propiedades calculdas
+        public bool IsVisibleMatricula
+        {
+            get
+            {
+                return Utils.GetGestionPorMatriculaActiva();
+            }
+        }
+        public bool IsVisibleLote
+        {
+            get
+            {
+                return GestionStockPorLotes;
+            }
+        }
+        #endregion
     }
 }

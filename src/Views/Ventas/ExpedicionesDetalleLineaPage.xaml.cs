@@ -77,6 +77,8 @@ namespace TorvaRen.SYDALOR.Views.Ventas
                     if (viewModel.pedidoLineaSeleccionado.GestionStockPorLotes)
                     {
                         zonaLotes.IsVisible = true;
+                        // Without a pallet nothing fills the lot, so the user types it.
+                        txtLote.IsReadOnly = false;
                         await RellenarUbicaciones(IDAlmacen);
                     }
                 }
@@ -298,12 +300,12 @@ namespace TorvaRen.SYDALOR.Views.Ventas
                                         nCont = 0;
                                     }
 
-                                    txtLote.Text = res.StockArticulo[0].Lote;
+                                    txtLote.Text = res.StockArticulo[nCont].Lote;
                                     txtUbicacionMatricula.Text = res.StockArticulo[nCont].Ubicacion;
 
                                     if (res.StockArticulo[nCont].FechaCaducidad != null)
                                     {
-                                        txtFechaCaducidadMatricula.Text = res.StockArticulo[0].FechaCaducidad.ToString();
+                                        txtFechaCaducidadMatricula.Text = res.StockArticulo[nCont].FechaCaducidad.ToString();
                                     }
 
                                     ntxtCantidadInfo.Value = res.StockArticulo[nCont].StockFisico;
@@ -373,7 +375,7 @@ namespace TorvaRen.SYDALOR.Views.Ventas
                 mostrarMensaje("La cantidad no puede ser menor que 1.", Color.Red);
                 return;
             }
-            else if (txtMatricula.Text == null)
+            else if (viewModel.pedidoLineaSeleccionado.IsVisibleMatricula && txtMatricula.Text == null)
             {
                 mostrarMensaje("La matricula no puede estar vacia.", Color.Red);
                 return;
