@@ -205,14 +205,14 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             if (txtNSerie.Text != string.Empty)
             {
                 bool bError = false;
-                // Both checks run without returning. If SelectedValue is null, the next line calls
-                // ToString on null and throws, and this handler has no try/catch around it.
+                // The empty check only runs when SelectedValue is not null, so ToString is never
+                // called on null.
                 if (cmbAlmacenOrigen.SelectedValue == null)
                 {
-                    mostrarMensaje("El Almacen de Origen puede estar vacio.", Color.Red); 
+                    mostrarMensaje("El Almacen de Origen no puede estar vacio.", Color.Red); 
                     bError = true;
                 }
-                if (cmbAlmacenOrigen.SelectedValue.ToString() == string.Empty)
+                else if (cmbAlmacenOrigen.SelectedValue.ToString() == string.Empty)
                 {
                     mostrarMensaje("El Almacen de Origen no puede estar vacio.", Color.Red);
                     bError = true;
