@@ -553,7 +553,14 @@ namespace Terminal
                     if (!DateTime.TryParse(texto, CultureInfo.CurrentCulture, DateTimeStyles.None, out var fecha)
                         && !DateTime.TryParse(texto, CultureInfo.InvariantCulture, DateTimeStyles.None, out fecha))
                         throw new ErrorOrden("fecha no válida: " + texto);
-                    d.SetValueFromRenderer(DatePicker.DateProperty, fecha.Date);
+                    // A picker that hides Date with its own (e.g. one that can be empty) takes the
+                    // chosen date through it, also when the date underneath is already that one.
+                    var propia = d.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                        .FirstOrDefault(p => p.Name == nameof(DatePicker.Date) && p.DeclaringType != typeof(DatePicker) && p.CanWrite);
+                    if (propia != null)
+                        propia.SetValue(d, fecha.Date);
+                    else
+                        d.SetValueFromRenderer(DatePicker.DateProperty, fecha.Date);
                     return;
                 case TimePicker t:
                     if (!TimeSpan.TryParse(texto, CultureInfo.InvariantCulture, out var hora))

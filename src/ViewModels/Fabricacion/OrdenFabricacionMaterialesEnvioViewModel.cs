@@ -18,6 +18,7 @@ namespace TorvaRen.SYDALOR.ViewModels.Fabricacion
 
         ObservableCollection<Ubicacion> ubicacionesCollection;
         ObservableCollection<Ubicacion> ubicacionesDestinoCollection;
+        ObservableCollection<Almacen> almacenesCollection;
 
         #endregion
 
@@ -48,6 +49,19 @@ namespace TorvaRen.SYDALOR.ViewModels.Fabricacion
             {
                 ubicacionesDestinoCollection = value;
                 OnPropertyChanged("UbicacionesDestinoCollection");
+            }
+        }
+        public ObservableCollection<Almacen> AlmacenesCollection
+        {
+            get
+            {
+                return almacenesCollection;
+            }
+
+            set
+            {
+                almacenesCollection = value;
+                OnPropertyChanged("AlmacenesCollection");
             }
         }
 

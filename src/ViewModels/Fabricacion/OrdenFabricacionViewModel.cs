@@ -159,9 +159,7 @@ namespace TorvaRen.SYDALOR.ViewModels.Fabricacion
                 ResponseOrdenFabricacion response = await FabricacionService.GetOrdenesFabricacion(_ordenSeleccionada.IDOrden, _ordenSeleccionada.FechaInicio.Value, _ordenSeleccionada.FechaInicio.Value);
                 if (response.IsSuccess)
                 {
-                    // This writes the field, not the property, so no change notification is raised
-                    // and bound views keep showing the old order.
-                    _ordenSeleccionada = response.Ordenes.OrderBy(x => x.NOrden).ToObservableCollection()[0];
+                    OrdenSeleccionada = response.Ordenes.OrderBy(x => x.NOrden).ToObservableCollection()[0];
                 }
                 else
                 {

@@ -15,7 +15,7 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
             _viewModelPadre = viewModelPadre;
 
             var desde = DateTime.Today.AddDays(Helpers.Utils.GetOrdenesFabricacionFiltroDiasAtrasDesdeHoy());
-            var hasta = DateTime.Today.AddDays(Helpers.Utils.GetOrdenesFabricacionFiltroDiasAtrasDesdeHoy());
+            var hasta = DateTime.Today.AddDays(Helpers.Utils.GetOrdenesFabricacionFiltroDiasDesdeHoy());
 
             // A stored start date equal to the proposed default takes the default branch, so both
             // pickers are reset to the proposed range.

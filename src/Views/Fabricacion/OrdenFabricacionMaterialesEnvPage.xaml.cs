@@ -63,15 +63,15 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
                         sfTxtUbicacion.IsVisible = false;
                         sfTxtFechaCadMatricula.IsVisible = true;
                         sfTxtFechaCad.IsVisible = false;
-                        // Passing false fills the destination list, not the origin one. So the
-                        // origin-location picker used without a pallet is never filled on this
-                        // screen.
+                        // Passing false fills the destination list, not the origin one. With a
+                        // pallet the origin location comes from the scan.
                         await RellenarUbicaciones(viewModel.lineaMaterialSeleccionado.IDAlmacen, false);
                     }
                     else if (!viewModel.lineaMaterialSeleccionado.GestionStockPorNSerie)
                     {
                         zonaSinLotes.IsVisible = true;
                         zonaLotes.IsVisible = false;
+                        await RellenarAlmacenes();
                     }
                     // The one-millisecond delay lets the layout changes settle before focus is
                     // requested.
@@ -85,12 +85,15 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
                 {
                     zonaSinLotes.IsVisible = false;
                     zonaLotes.IsVisible = true;
+                    txtLote.IsReadOnly = false;
+                    await RellenarUbicaciones(viewModel.lineaMaterialSeleccionado.IDAlmacen, true);
                     await RellenarUbicaciones(viewModel.lineaMaterialSeleccionado.IDAlmacen, false);
                 }
                 else if (!viewModel.lineaMaterialSeleccionado.GestionStockPorNSerie)
                 {
                     zonaSinLotes.IsVisible = true;
                     zonaLotes.IsVisible = false;
+                    await RellenarAlmacenes();
                 }
             }
             catch (Exception e)
@@ -148,6 +151,22 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
                             viewModel.UbicacionesDestinoCollection.Clear();
                         }
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Origin warehouses for items without lot, sorted by description.
+        /// </summary>
+        async Task RellenarAlmacenes()
+        {
+            using (new HUD("Cargando Almacenes, espere por favor..."))
+            {
+                StocksService stockService = new StocksService();
+                ResponseAlmacen responseAlm = await stockService.GetAlmacenes(string.Empty, false);
+                if (responseAlm.IsSuccess && responseAlm.Almacenes != null)
+                {
+                    viewModel.AlmacenesCollection = responseAlm.Almacenes.OrderBy(x => x.DescAlmacen).ToObservableCollection();
                 }
             }
         }
@@ -459,6 +478,10 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
                         // total. Example: entered 10, order A lacks 6 and order B lacks 7, so A
                         // gets 6 and B gets 4.
                         dCantidadOrden = Math.Round(responseLinea.Materiales[0].QNecesaria, 2) - Math.Round(responseLinea.Materiales[0].QPreparadaApp, 2);
+                        if (dCantidadOrden <= 0)
+                        {
+                            continue;
+                        }
                         if(dCantidadOrden> (dCantidadTotal- dCantidadRepartida))
                         {
                             dCantidadOrden = dCantidadTotal - dCantidadRepartida;
