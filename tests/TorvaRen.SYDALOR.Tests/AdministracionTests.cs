@@ -30,7 +30,7 @@ namespace TorvaRen.SYDALOR.Tests
                 Assert.StartsWith("=== Listado de Usuarios (ListadoUsuariosPage) ===", lista);
                 Assert.Contains("1. Nombre: Ana Martínez Ruiz | Usuario: admin | Grupo Usuario: Administradores | Ultimo Login: ", lista);
                 Assert.Contains("2. Nombre: Jon Etxeberria | Usuario: operario | Grupo Usuario: Operarios de almacén | Ultimo Login: 11/12/2026 07:02 | ACTIVO", lista);
-                Assert.Matches(@"3\. Nombre: Luis Romero \(baja\) \| Usuario: baja \| Grupo Usuario: Operarios de almacén \| Ultimo Login: 28/03/2025 \d\d:40 \| NO ACTIVO", lista);
+                Assert.Matches(@"3\. Nombre: Luis Romero \(baja\) \| Usuario: baja \| Grupo Usuario: Operarios de almacén \| Ultimo Login: 28/03/2025 13:40 \| NO ACTIVO", lista);
                 Assert.Empty(sesion.Consola.Errores);
             }
         }
