@@ -177,7 +177,7 @@ namespace TorvaRen.SYDALOR.Views.Compras
 
             // Quantities below 1 are rejected, so fractional amounts such as 0.5 cannot be
             // received even though the box parses decimals.
-            if ((double)ntxtCantidad.Value < 1)
+            if (Convert.ToDouble(ntxtCantidad.Value) < 1)
             {
                 mostrarMensaje("La cantidad no puede ser menor que 1.", Color.Red);
                 return;
@@ -263,7 +263,7 @@ namespace TorvaRen.SYDALOR.Views.Compras
                         // server, not the value shown when the page opened. For example, with 10
                         // ordered, entering 12 asks for confirmation and entering 10 posts
                         // directly.
-                        if ((double)ntxtCantidad.Value > dCantidadPedido)
+                        if (Convert.ToDouble(ntxtCantidad.Value) > dCantidadPedido)
                         {
                             var resp = await Application.Current.MainPage.DisplayAlert("Confirmacion", "La cantidad indicada es mayor que la del pedido seleccionado, ¿DESEA INSERTAR EL REGISTRO?", "SI", "NO");
 

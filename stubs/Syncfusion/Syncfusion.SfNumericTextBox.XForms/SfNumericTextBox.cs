@@ -1,7 +1,8 @@
 // Stand-in for Syncfusion.SfNumericTextBox.XForms.SfNumericTextBox (Syncfusion.SfNumericTextBox.XForms):
 // a view that holds a numeric Value. Value is an object, as in the app's code: whatever number or
-// numeric text it is given is kept as a double (text is read in the current culture, else the
-// invariant one; null stays null, text that is no number gives null).
+// numeric text it is given is kept as a double, or as a decimal when ParserMode is Decimal (text is
+// read in the current culture, else the invariant one; null stays null, text that is no number
+// gives null).
 // A host types by setting Value and presses Done with SendCompleted().
 using System;
 using System.Globalization;
@@ -19,7 +20,7 @@ namespace Syncfusion.SfNumericTextBox.XForms
     {
         public static readonly BindableProperty ValueProperty =
             BindableProperty.Create(nameof(Value), typeof(object), typeof(SfNumericTextBox), 0d,
-                coerceValue: (b, v) => ToDouble(v));
+                coerceValue: (b, v) => Convertir(v, ((SfNumericTextBox)b).ParserMode));
 
         public object Value
         {
@@ -31,7 +32,18 @@ namespace Syncfusion.SfNumericTextBox.XForms
 
         public string FormatString { get; set; }
 
-        public Parsers ParserMode { get; set; } = Parsers.Numeric;
+        private Parsers parserMode = Parsers.Numeric;
+
+        public Parsers ParserMode
+        {
+            get => parserMode;
+            set
+            {
+                parserMode = value;
+                // The value already held takes the number type of the new mode.
+                Value = Value;
+            }
+        }
 
         public bool SelectAllOnFocus { get; set; }
 
@@ -43,6 +55,21 @@ namespace Syncfusion.SfNumericTextBox.XForms
         public void SendCompleted()
         {
             Completed?.Invoke(this, EventArgs.Empty);
+        }
+
+        private static object Convertir(object valor, Parsers modo)
+        {
+            object numero = ToDouble(valor);
+            if (modo != Parsers.Decimal || numero == null)
+                return numero;
+            try
+            {
+                return Convert.ToDecimal((double)numero);
+            }
+            catch (OverflowException)
+            {
+                return null;
+            }
         }
 
         private static object ToDouble(object valor)
