@@ -732,6 +732,13 @@ namespace TorvaRen.SYDALOR.Api
                 {
                     throw new FalloApi("La cantidad del ajuste no puede ser 0.");
                 }
+                FilaStock primera = e.FilasStock(Texto.Vacio(a.IDAlmacen) ? null : a.IDAlmacen, null, null, null, m.Codigo).FirstOrDefault();
+                Articulo artSerie = e.BuscarArticulo(Texto.Vacio(a.IDArticulo) ? primera?.IDArticulo : a.IDArticulo);
+                if (primera != null && artSerie != null && artSerie.GestionStockPorNSerie)
+                {
+                    hechos.Add(AjustarSerieMatricula(e, m, artSerie, primera, a));
+                    continue;
+                }
                 List<FilaStock> filas = e.FilasStock(Texto.Vacio(a.IDAlmacen) ? null : a.IDAlmacen, null, null, null, m.Codigo)
                     .Where(f => (Texto.Vacio(a.IDArticulo) || Texto.Igual(f.IDArticulo, a.IDArticulo))
                         && (Texto.Vacio(a.Lote) || Texto.Igual(f.Lote, a.Lote))
@@ -752,6 +759,39 @@ namespace TorvaRen.SYDALOR.Api
                 e.Stock.RemoveAll(f => f.Cantidad <= 0.0000001);
             }
             return new { IsSuccess = true, Message = string.Join(" ", hechos) };
+        }
+
+        /// <summary>
+        /// A serial item on a pallet label: +1 puts the serial number (sent in Lote) on the label,
+        /// where the label is; -1 takes it off. A serial number already in stock is not added.
+        /// </summary>
+        private static string AjustarSerieMatricula(Empresa e, Matricula m, Articulo art, FilaStock lugar, ElementoAjuste a)
+        {
+            string serie = Texto.Limpio(a.Lote);
+            if (serie == "")
+            {
+                throw new FalloApi("El número de serie no puede estar vacío.");
+            }
+            if (a.Cantidad != 1 && a.Cantidad != -1)
+            {
+                throw new FalloApi("Los artículos con número de serie se ajustan de uno en uno (cantidad 1 o -1).");
+            }
+            FilaStock fila = e.FilasStock(null, art.IDArticulo, null, serie).FirstOrDefault();
+            if (a.Cantidad > 0)
+            {
+                if (fila != null || e.BuscarNSerie(art.IDArticulo, serie) != null)
+                {
+                    throw new FalloApi("El número de serie " + serie + " de " + art.IDArticulo + " ya está en stock.");
+                }
+                e.Poner(lugar.IDAlmacen, lugar.IDUbicacion, art.IDArticulo, serie, m.Codigo, null, 1);
+                return "Ajuste realizado: alta del número de serie " + serie + " de " + art.IDArticulo + " en la matrícula " + m.Codigo + ".";
+            }
+            if (fila == null || !Texto.Igual(fila.Matricula, m.Codigo))
+            {
+                throw new FalloApi("El número de serie " + serie + " de " + art.IDArticulo + " no está en la matrícula " + m.Codigo + ".");
+            }
+            e.Stock.Remove(fila);
+            return "Ajuste realizado: baja del número de serie " + serie + " de " + art.IDArticulo + " de la matrícula " + m.Codigo + ".";
         }
         #endregion
 

@@ -550,7 +550,13 @@ namespace Terminal
                     c.SetValueFromRenderer(CheckBox.IsCheckedProperty, LeerSiNo(texto));
                     return;
                 case DatePicker d:
-                    if (!DateTime.TryParse(texto, CultureInfo.CurrentCulture, DateTimeStyles.None, out var fecha)
+                    // First as the picker shows it (its Format, unless it is the blank " " of an
+                    // empty nullable picker), then any usual date form.
+                    var fecha = default(DateTime);
+                    bool leida = !string.IsNullOrWhiteSpace(d.Format)
+                        && DateTime.TryParseExact(texto, d.Format, CultureInfo.CurrentCulture, DateTimeStyles.None, out fecha);
+                    if (!leida
+                        && !DateTime.TryParse(texto, CultureInfo.CurrentCulture, DateTimeStyles.None, out fecha)
                         && !DateTime.TryParse(texto, CultureInfo.InvariantCulture, DateTimeStyles.None, out fecha))
                         throw new ErrorOrden("fecha no válida: " + texto);
                     // A picker that hides Date with its own (e.g. one that can be empty) takes the

@@ -162,7 +162,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                             // On a failed lookup the article, quantity and lot state are reset.
                             // Accept stays disabled until a later lookup succeeds.
                             mostrarMensaje(respuestaStock.Message, Color.Red);
-                            txtCodBarras.Text = string.Empty;
+                            txtMatricula.Text = string.Empty;
                             ntxtCantidad.Value = 0;
                             ntxtCantidad.IsEnabled = false;
                             lblDescArticulo.Text = string.Empty;

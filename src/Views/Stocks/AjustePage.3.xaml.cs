@@ -205,7 +205,6 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             zonaBotonesCB.Children.Add(btnAceptarCB);
             btnCancelarCB = CrearBoton("Cancelar", 120, btnCancelarCB_Clicked);
             zonaBotonesCB.Children.Add(btnCancelarCB);
-            zonaLotes.Children.Add(zonaBotonesCB);
 
             var zonaBotonesLote = CrearZonaBotones();
             btnAceptarLineaLote = CrearBoton("Añadir Lote", 150, btnAceptar_Clicked);
@@ -272,6 +271,9 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                 InputView = txtNSerie
             });
             panel.Children.Add(zonaNSerie);
+            // Aceptar and Cancelar serve every kind of item, so they sit below the lot and serial
+            // zones instead of inside the lot zone.
+            panel.Children.Add(zonaBotonesCB);
 
             contenido.Children.Add(panel);
 

@@ -301,14 +301,14 @@ namespace TorvaRen.SYDALOR.Views.Stocks
         {
             if (this.txtNSerie.Text != string.Empty)
             {
-                if (this.txtCodBarras.Text == string.Empty)
+                if ((sGestionPorMatricula == "1" ? this.txtMatricula.Text : this.txtCodBarras.Text) == string.Empty)
                 {
                     mostrarMensaje("El Articulo no puede estar vacio.", Color.Red);
                 }
                 else
                 {
                     // Completing a serial number submits the adjustment at once, but only when an
-                    // item code is present.
+                    // item code (a label in label mode) is present.
                     btnAceptarCB_Clicked(sender, new EventArgs());
                 }
             }

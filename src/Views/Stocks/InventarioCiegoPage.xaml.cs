@@ -441,9 +441,9 @@ namespace TorvaRen.SYDALOR.Views.Stocks
    
                   
                     this.cmbUbicacion.Text = (string)Utils.Nz(responseMatriculaInventarioCiego.Registros[0].Ubicacion, string.Empty);
-                    // The location is set both by text and by selecting index 0 of the current
-                    // warehouse's list.
-                    this.cmbUbicacion.SelectedIndex = 0;
+                    // The location is set both by text and by selecting the label's own location
+                    // in the current warehouse's list.
+                    this.cmbUbicacion.SelectedValue = responseMatriculaInventarioCiego.Registros[0].Ubicacion;
 
                     // The quantity is set to -1 on purpose: ValidarInformacionInventario rejects
                     // any value below 0, so the operator must type a real count before the line

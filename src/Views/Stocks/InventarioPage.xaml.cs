@@ -389,10 +389,9 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                     }
                     else
                     {
-                        // This checks the barcode field even in label mode. In label mode that
-                        // field is cleared on reset and hidden, so a serial submit there stops at
-                        // this message.
-                        if (txtCodBarras.Text == string.Empty)
+                        // This checks the input of the current mode: the label field in label
+                        // mode, the barcode field otherwise.
+                        if ((sGestionPorMatricula == "1" ? txtMatricula.Text : txtCodBarras.Text) == string.Empty)
                         {
                             mostrarMensaje("El Articulo no puede estar vacio.", Color.Red);
                             return;
@@ -659,7 +658,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                         else
                         {
                             mostrarMensaje(respuestaMatricula.Message, Color.Red);
-                            txtCodBarras.Text = String.Empty;
+                            txtMatricula.Text = String.Empty;
                             ntxtCantidad.Value = -1;
                             ntxtCantidad.IsEnabled = false;
                             lblDescArticulo.Text = String.Empty;
