@@ -551,11 +551,12 @@ namespace Terminal
                     return;
                 case DatePicker d:
                     // First as the picker shows it (its Format, unless it is the blank " " of an
-                    // empty nullable picker), then any usual date form.
+                    // empty nullable picker), then day/month/year as the handheld shows dates, then any usual date form.
                     var fecha = default(DateTime);
                     bool leida = !string.IsNullOrWhiteSpace(d.Format)
                         && DateTime.TryParseExact(texto, d.Format, CultureInfo.CurrentCulture, DateTimeStyles.None, out fecha);
                     if (!leida
+                        && !DateTime.TryParseExact(texto, "d/M/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out fecha)
                         && !DateTime.TryParse(texto, CultureInfo.CurrentCulture, DateTimeStyles.None, out fecha)
                         && !DateTime.TryParse(texto, CultureInfo.InvariantCulture, DateTimeStyles.None, out fecha))
                         throw new ErrorOrden("fecha no válida: " + texto);

@@ -173,6 +173,11 @@ namespace TorvaRen.SYDALOR.Tests
                 Assert.Contains("ntxtCantidadAsignada [Cant. Asignada]: «10.00»", sesion.Pantalla);
                 Assert.Contains("ntxtCantidadPendiente [Cant. Pendiente]: «0.00»", sesion.Pantalla);
                 Assert.Contains("lblMensaje: Ajuste realizado en ALM01: ACE-5W30 lote L2601 / A-02-01 -4, ACE-5W30 lote L2603 / MUELLE +14.", sesion.Ejecutar("tocar Aceptar"));
+                // The sent lot lines do not come back with the next item.
+                sesion.Ejecutar("escribir txtCodBarras ACE-5W30", "intro txtCodBarras", "escribir ntxtCantidad 1",
+                    "escribir txtLote L2601", "escribir ntxtCantidadLote 1", "elegir cmbUbicacion 5", "tocar \"Añadir Lote\"");
+                Assert.Contains("ntxtCantidadAsignada [Cant. Asignada]: «1.00»", sesion.Pantalla);
+                sesion.Ejecutar("tocar btnCancelarCB");
 
                 // Serial item: Done in the serial field adds that serial number.
                 sesion.Ejecutar("escribir txtCodBarras TAL-18V", "intro txtCodBarras", "escribir txtNSerie SN-1004", "intro txtNSerie");

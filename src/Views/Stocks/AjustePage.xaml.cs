@@ -208,6 +208,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                             else
                             {
                                 resetearValoresZonaCB();
+                                viewModel.ListLineasAjusteLote.Clear();
                             }
                         }
                         else
