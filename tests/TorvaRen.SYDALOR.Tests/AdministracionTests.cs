@@ -13,20 +13,12 @@ namespace TorvaRen.SYDALOR.Tests
             _salida = salida;
         }
 
-        /// <summary>Logs in as admin, picks company 1 and opens screen N of the Administración submenu.</summary>
-        static string Abrir(Sesion sesion, int pantalla)
-        {
-            sesion.ConfigurarUrl();
-            sesion.Entrar("admin", "admin");
-            return sesion.Ejecutar("elegir cmbEmpresa 1", "menu Administración", "elegir listViewMenu " + pantalla);
-        }
-
         [Fact]
         public void ListaLosUsuariosConGrupoUltimoLoginYEstado()
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                var lista = Abrir(sesion, 1);
+                var lista = sesion.Abrir(1, "Administración", 1);
                 Assert.StartsWith("=== Listado de Usuarios (ListadoUsuariosPage) ===", lista);
                 Assert.Contains("1. Nombre: Ana Martínez Ruiz | Usuario: admin | Grupo Usuario: Administradores | Ultimo Login: ", lista);
                 Assert.Contains("2. Nombre: Jon Etxeberria | Usuario: operario | Grupo Usuario: Operarios de almacén | Ultimo Login: 11/12/2026 07:02 | ACTIVO", lista);
@@ -40,7 +32,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                var nuevo = Abrir(sesion, 2);
+                var nuevo = sesion.Abrir(1, "Administración", 2);
                 Assert.StartsWith("=== Nuevo Usuario (NuevoUsuarioPage) ===", nuevo);
                 Assert.Contains("3. Producción", nuevo);
 

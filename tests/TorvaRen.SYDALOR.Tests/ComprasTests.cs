@@ -17,13 +17,6 @@ namespace TorvaRen.SYDALOR.Tests
         }
 
         /// <summary>Logs in as admin, picks the company and opens Recepción de Compras.</summary>
-        static string Abrir(Sesion sesion, int empresa)
-        {
-            sesion.ConfigurarUrl();
-            sesion.Entrar("admin", "admin");
-            return sesion.Ejecutar("elegir cmbEmpresa " + empresa, "menu Compras", "elegir listViewMenu 1");
-        }
-
         /// <summary>Almacén Central, Ferretería Industrial Vasca, order PC-2026-0501 and a delivery note.</summary>
         static string Pedido501(Sesion sesion) =>
             sesion.Ejecutar("elegir cmbAlmacenOrigen 2", "elegir cmbProveedor 1", "elegir cmbPedido 1", "escribir txtNAlbaran ALB-7781");
@@ -33,7 +26,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 1);
+                sesion.Abrir(1, "Compras", 1);
                 sesion.Ejecutar("elegir cmbAlmacenOrigen 2", "elegir cmbProveedor 1", "elegir cmbPedido 1");
                 Assert.Contains("1. 50.000 | TORN-M8 - Tornillo hexagonal M8x40 (caja 100)", sesion.Pantalla);
                 Assert.Contains("lblMensaje: El Nº de Albaran no puede estar vacio.", sesion.Ejecutar("elegir listViewArticulos 1"));
@@ -63,7 +56,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 1);
+                sesion.Abrir(1, "Compras", 1);
                 Pedido501(sesion);
                 sesion.Ejecutar("elegir listViewArticulos 2", "escribir ntxtCantidad 35", "tocar Insertar");
                 Assert.Contains("La cantidad indicada es mayor que la del pedido seleccionado, ¿DESEA INSERTAR EL REGISTRO?", sesion.Pantalla);
@@ -82,7 +75,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 2);
+                sesion.Abrir(2, "Compras", 1);
                 sesion.Ejecutar("elegir cmbAlmacenOrigen 2", "elegir cmbProveedor 1", "elegir cmbPedido 1", "escribir txtNAlbaran AS-9001",
                     "elegir listViewArticulos 1", "elegir cmbUbicacion 2", "escribir txtLote A2640", "escribir txtMatricula 000101");
                 Assert.Contains("lblMensaje: La Matricula Destino leida no es una matricula.", sesion.Ejecutar("tocar Insertar"));
@@ -100,7 +93,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 1);
+                sesion.Abrir(1, "Compras", 1);
                 Pedido501(sesion);
                 sesion.Ejecutar("elegir listViewArticulos 1", "escribir ntxtCantidad 20", "tocar Insertar",
                     "elegir listViewArticulos 2", "tocar Insertar");
@@ -124,7 +117,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 1);
+                sesion.Abrir(1, "Compras", 1);
                 Pedido501(sesion);
                 sesion.Ejecutar("elegir listViewArticulos 1", "tocar Insertar", "elegir listViewArticulos 1", "tocar Insertar");
                 Assert.Contains("No se han encontrado Lineas Pendientes", sesion.Pantalla);
@@ -151,7 +144,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 1);
+                sesion.Abrir(1, "Compras", 1);
                 Pedido501(sesion);
                 sesion.Ejecutar("elegir listViewArticulos 1", "tocar Insertar", "elegir listViewArticulos 1", "tocar Insertar");
 

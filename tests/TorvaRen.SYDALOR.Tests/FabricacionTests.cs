@@ -17,14 +17,6 @@ namespace TorvaRen.SYDALOR.Tests
             _salida = salida;
         }
 
-        /// <summary>Logs in as admin, picks the company and opens screen N of the Fabricación submenu.</summary>
-        static string Abrir(Sesion sesion, int empresa, int pantalla)
-        {
-            sesion.ConfigurarUrl();
-            sesion.Entrar("admin", "admin");
-            return sesion.Ejecutar("elegir cmbEmpresa " + empresa, "menu Fabricación", "elegir listViewMenu " + pantalla);
-        }
-
         static string Dia(int dias) => DateTime.Today.AddDays(dias).ToString("dd/MM/yyyy");
 
         static string Fecha(int dias) => DateTime.Today.AddDays(dias).ToString("yyyy-MM-dd");
@@ -35,7 +27,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                var lista = Abrir(sesion, 1, 1);
+                var lista = sesion.Abrir(1, "Fabricación", 1);
                 Assert.StartsWith("=== Órdenes de Fabricación (OrdenesFabricacionPage) ===", lista);
                 Assert.Contains("1. Estantería metálica 5 baldas | Nº Orden: OF-2026-0901 | Fecha Inicio: " + Dia(-2), lista);
                 Assert.Contains("3. Estantería metálica 5 baldas | Nº Orden: OF-2026-0903", lista);
@@ -68,7 +60,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 1, 1);
+                sesion.Abrir(1, "Fabricación", 1);
                 var detalles = sesion.Ejecutar("doble listView 1");
                 Assert.Contains("Pestañas: *Detalles*  [Materiales]  [Operaciones]", detalles);
                 Assert.Contains("Nº Orden: OF-2026-0901", detalles);
@@ -97,7 +89,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 1, 1);
+                sesion.Abrir(1, "Fabricación", 1);
                 sesion.Ejecutar("doble listView 1", "tocar Materiales");
 
                 var simple = sesion.Ejecutar("elegir listViewMateriales 2");
@@ -133,7 +125,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 2, 1);
+                sesion.Abrir(2, "Fabricación", 1);
                 sesion.Ejecutar("doble listView 1", "tocar Materiales");
                 sesion.Ejecutar("elegir listViewMateriales 3");
 
@@ -163,7 +155,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 1, 1);
+                sesion.Abrir(1, "Fabricación", 1);
                 Assert.Contains("No se han seleccionado ordenes", sesion.Ejecutar("tocar Aceptar"));
                 sesion.Ejecutar("responder OK", "tocar Filtro", "escribir datFechaInicioDesde " + Fecha(-30), "tocar btnFiltrar");
                 sesion.Ejecutar("mantener listView 4", "mantener listView 1", "mantener listView 2");
@@ -189,7 +181,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                var lista = Abrir(sesion, 1, 2);
+                var lista = sesion.Abrir(1, "Fabricación", 2);
                 Assert.StartsWith("=== Devolución de Material (OrdenesFabricacionDevMatePage) ===", lista);
                 Assert.Contains("1. Estantería metálica 5 baldas | Nº Orden: OF-2026-0901", lista);
                 Assert.Contains("2. Estantería metálica 5 baldas | Nº Orden: OF-2026-0904", lista);

@@ -23,9 +23,7 @@ namespace TorvaRen.SYDALOR.Tests
         Sesion Abrir(int empresa, int pantalla)
         {
             var sesion = new Sesion(_salida, conApi: true);
-            sesion.ConfigurarUrl();
-            sesion.Entrar("admin", "admin");
-            sesion.Ejecutar("elegir cmbEmpresa " + empresa, "menu Stock", "elegir listViewMenu " + pantalla);
+            sesion.Abrir(empresa, "Stock", pantalla);
             return sesion;
         }
 

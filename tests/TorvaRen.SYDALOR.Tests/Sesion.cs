@@ -78,6 +78,17 @@ namespace TorvaRen.SYDALOR.Tests
         public string Entrar(string usuario, string password) =>
             Ejecutar("escribir Email " + usuario, "escribir PasswordEntry " + password, "tocar ACCEDER");
 
+        /// <summary>
+        /// From the login page: points the app at the Api stand-in, logs in as admin, picks the
+        /// company on the dashboard and opens screen N of a section of the side menu.
+        /// </summary>
+        public string Abrir(int empresa, string seccion, int pantalla)
+        {
+            ConfigurarUrl();
+            Entrar("admin", "admin");
+            return Ejecutar("elegir cmbEmpresa " + empresa, "menu " + seccion, "elegir listViewMenu " + pantalla);
+        }
+
         /// <summary>Waits for the app's pending work and returns the screen.</summary>
         public string Esperar()
         {

@@ -16,20 +16,12 @@ namespace TorvaRen.SYDALOR.Tests
             _salida = salida;
         }
 
-        /// <summary>Logs in as admin, picks the company and opens screen N of the Ventas submenu.</summary>
-        static string Abrir(Sesion sesion, int empresa, int pantalla)
-        {
-            sesion.ConfigurarUrl();
-            sesion.Entrar("admin", "admin");
-            return sesion.Ejecutar("elegir cmbEmpresa " + empresa, "menu Ventas", "elegir listViewMenu " + pantalla);
-        }
-
         [Fact]
         public void PedidosDeVentaListaFiltroYDetalle()
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                var lista = Abrir(sesion, 1, 1);
+                var lista = sesion.Abrir(1, "Ventas", 1);
                 Assert.StartsWith("=== Pedidos de Venta (PedidoVentaPage) ===", lista);
                 Assert.Contains("1. Nº Pedido: PV-2026-0701", lista);
                 Assert.Contains("3. Nº Pedido: PV-2026-0703", lista);
@@ -51,7 +43,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 1, 1);
+                sesion.Abrir(1, "Ventas", 1);
                 sesion.Ejecutar("elegir listView 2");
 
                 // Lines sorted by pending units: PINT-BL, ESTANT-5 (no stock), TUER-M8.
@@ -72,7 +64,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 1, 2);
+                sesion.Abrir(1, "Ventas", 2);
                 // Order PV-2026-0701: ACE-5W30 (lot), TAL-18V, TORN-M8.
                 sesion.Ejecutar("elegir listView 1");
 
@@ -102,7 +94,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 2, 2);
+                sesion.Abrir(2, "Ventas", 2);
                 sesion.Ejecutar("elegir listView 1");
                 sesion.Ejecutar("elegir listView 1");
 
@@ -129,7 +121,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 1, 2);
+                sesion.Abrir(1, "Ventas", 2);
                 sesion.Ejecutar("elegir listView 1", "elegir listView 3", "tocar Insertar", "elegir listView 2", "tocar Insertar");
 
                 var leidas = sesion.Ejecutar("tocar Ver Leidas");
@@ -149,7 +141,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 1, 2);
+                sesion.Abrir(1, "Ventas", 2);
                 sesion.Ejecutar("elegir listView 1", "elegir listView 3", "tocar Insertar", "elegir listView 2", "tocar Insertar");
                 sesion.Ejecutar("elegir listView 1", "elegir cmbUbicacion 2", "escribir txtLote L2601", "tocar Insertar");
 
@@ -174,7 +166,7 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = new Sesion(_salida, conApi: true))
             {
-                Abrir(sesion, 1, 2);
+                sesion.Abrir(1, "Ventas", 2);
                 sesion.Ejecutar("elegir listView 1", "elegir listView 3", "tocar Insertar");
 
                 Assert.Contains("Recuerde que deja líneas sin tramitar", sesion.Ejecutar("tocar Salir"));
