@@ -16,7 +16,7 @@ namespace TorvaRen.SYDALOR.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return value is string texto && (texto == "Sí" || texto == "Si");
+            throw new NotSupportedException();
         }
     }
 }

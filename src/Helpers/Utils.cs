@@ -141,12 +141,12 @@ namespace TorvaRen.SYDALOR.Helpers
         }
 
         /// <summary>
-        /// Days back from today from which manufacturing orders are shown, as a negative number
-        /// (or 0) ready for DateTime.AddDays.
+        /// Offset in days from today from which manufacturing orders are shown, as the parameter
+        /// holds it (negative for days back), for DateTime.AddDays; 0 when not set.
         /// </summary>
         public static int GetOrdenesFabricacionFiltroDiasAtrasDesdeHoy()
         {
-            return -Math.Abs(GetDias(Configuracion.cnPARAM_OrdenesFabFiltroDiasAtrasDesdeHoy));
+            return GetDias(Configuracion.cnPARAM_OrdenesFabFiltroDiasAtrasDesdeHoy);
         }
 
         private static int GetDias(string idParametro)

@@ -10,10 +10,6 @@ namespace TorvaRen.SYDALOR.Api
         private Empresa _empresa;
         private string _errorEmpresa;
 
-        /// <summary>
-        /// API method name as called (e.g. "GetAlmacenes").
-        /// </summary>
-        public string Metodo { get; }
         public HttpContext Http { get; }
         /// <summary>
         /// The whole in-memory state (the dispatcher holds its lock during the call).
@@ -32,9 +28,8 @@ namespace TorvaRen.SYDALOR.Api
         /// </summary>
         public int CodigoHttp { get; set; } = 200;
 
-        internal Peticion(string metodo, HttpContext http, Datos datos, JsonElement cuerpo)
+        internal Peticion(HttpContext http, Datos datos, JsonElement cuerpo)
         {
-            Metodo = metodo;
             Http = http;
             Datos = datos;
             CuerpoJson = cuerpo;
@@ -48,11 +43,6 @@ namespace TorvaRen.SYDALOR.Api
         public string Q(string clave)
         {
             return _query.TryGetValue(clave, out string valor) ? valor : "";
-        }
-
-        public bool TieneQ(string clave)
-        {
-            return _query.ContainsKey(clave);
         }
 
         /// <summary>
@@ -72,11 +62,6 @@ namespace TorvaRen.SYDALOR.Api
         /// Raw IDEmpresa header as a number (0 when missing or not a number).
         /// </summary>
         public int IDEmpresa => int.TryParse(Cabecera("IDEmpresa"), out int id) ? id : 0;
-
-        /// <summary>
-        /// True when the IDEmpresa header names a company of the user.
-        /// </summary>
-        public bool HayEmpresa => _empresa != null;
 
         /// <summary>
         /// The company selected by the IDEmpresa header; throws FalloApi (answered as

@@ -46,6 +46,7 @@ namespace TorvaRen.SYDALOR.Api
             }
 
             Datos datos = Datos.Cargar(RutaDatos());
+            builder.Services.AddSingleton(datos);
 
             WebApplication app = builder.Build();
 
@@ -107,7 +108,7 @@ namespace TorvaRen.SYDALOR.Api
                 }
             }
 
-            Peticion p = new Peticion(metodoApi.Name, http, datos, cuerpo);
+            Peticion p = new Peticion(http, datos, cuerpo);
             lock (datos)
             {
                 try

@@ -858,8 +858,9 @@ namespace TorvaRen.SYDALOR.Api
         }
 
         /// <summary>
-        /// Checks a count line and completes it: the item from the label when only the label is
-        /// sent, the flags from the item, empty texts instead of null.
+        /// Checks a count line and completes it: the item from the label's row in the line's
+        /// warehouse (and location and lot, when sent; a serial is counted, not looked up) when
+        /// only the label is sent, the flags from the item, empty texts instead of null.
         /// </summary>
         private static void PrepararLineaInventario(Empresa e, LineaInventario l)
         {
@@ -875,7 +876,7 @@ namespace TorvaRen.SYDALOR.Api
                     l.Matricula = m.Codigo;
                     if (Texto.Vacio(l.IDArticulo))
                     {
-                        FilaStock fila = e.FilasStock(null, null, null, null, m.Codigo).FirstOrDefault()
+                        FilaStock fila = e.FilasStock(alm.IDAlmacen, null, Texto.Vacio(l.IDUbicacion) ? null : l.IDUbicacion, l.GestionStockPorNSerie || Texto.Vacio(l.Lote) ? null : l.Lote, m.Codigo).FirstOrDefault()
                             ?? throw new FalloApi("La matrícula " + m.Codigo + " no tiene stock; indique el artículo.");
                         l.IDArticulo = fila.IDArticulo;
                         if (Texto.Vacio(l.Lote))

@@ -1,6 +1,5 @@
 // Stand-in for Microsoft.AppCenter.AppCenter, Microsoft.AppCenter.Analytics.Analytics and
-// Microsoft.AppCenter.Crashes (Crashes, ErrorAttachmentLog): nothing is sent anywhere; what the app
-// gives is written to stderr.
+// Microsoft.AppCenter.Crashes: nothing is sent anywhere; what the app gives is written to stderr.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,23 +25,11 @@ namespace Microsoft.AppCenter.Analytics
 
 namespace Microsoft.AppCenter.Crashes
 {
-    public class ErrorAttachmentLog
-    {
-    }
-
     public static class Crashes
     {
-        public static void TrackError(Exception exception, IDictionary<string, string> properties = null,
-            params ErrorAttachmentLog[] attachments)
+        public static void TrackError(Exception exception, IDictionary<string, string> properties = null)
         {
             Console.Error.WriteLine("[AppCenter] TrackError: " + exception);
-            if (properties != null)
-            {
-                foreach (var propiedad in properties)
-                    Console.Error.WriteLine("[AppCenter]   " + propiedad.Key + " = " + propiedad.Value);
-            }
-            if (attachments != null && attachments.Length > 0)
-                Console.Error.WriteLine("[AppCenter]   " + attachments.Length + " attachment(s)");
         }
     }
 }

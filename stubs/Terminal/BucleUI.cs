@@ -29,7 +29,6 @@ namespace Terminal
             _hilo.Start();
         }
 
-        public Thread Hilo => _hilo;
         public bool EnElHilo => Thread.CurrentThread == _hilo;
 
         /// <summary>Async void methods started and not yet finished.</summary>

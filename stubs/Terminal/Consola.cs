@@ -32,11 +32,12 @@ namespace Terminal
   atras                         botón Atrás del terminal
   responder <botón>             contesta la alerta (texto del botón, o su número)
   escanear <código>             lee un código: la cámara si está abierta, si no el lector (teclea en el foco + Intro)
+  red si|no                     el terminal gana o pierde el acceso a la red
   esperar [<segundos>]          espera el tiempo dado y a que la app termine lo pendiente
   ver                           vuelve a mostrar la pantalla
   salir                         termina
   ayuda                         esta ayuda
-(también en inglés: type, enter, tap, pick, doubletap, longpress, swipe, menu, back, answer, scan, wait, show, quit, help)";
+(también en inglés: type, enter, tap, pick, doubletap, longpress, swipe, menu, back, answer, scan, network, wait, show, quit, help)";
 
         readonly BucleUI _bucle;
         readonly TextWriter _consolaOriginal;
@@ -45,7 +46,6 @@ namespace Terminal
         readonly List<Page> _visibles = new List<Page>();
         readonly List<object> _dialogos = new List<object>();
         readonly List<string> _errores = new List<string>();
-        readonly List<string> _hudVistos = new List<string>();
         readonly ConditionalWeakTable<VisualElement, object> _enganchados = new ConditionalWeakTable<VisualElement, object>();
         TaskCompletionSource<string> _camara;
         VisualElement _foco;
@@ -66,9 +66,6 @@ namespace Terminal
 
         /// <summary>What the app wrote to the console during the last command.</summary>
         public string SalidaConsola => _salidaApp.Recoger(false);
-
-        /// <summary>HUD messages shown during the last command (also those already dismissed).</summary>
-        public IReadOnlyList<string> MensajesHud { get { lock (_hudVistos) return _hudVistos.ToList(); } }
 
         // The app's own part (Consola.App.cs): the services its platform head registers, and the App.
         private partial void RegistrarServiciosApp();
@@ -124,9 +121,6 @@ namespace Terminal
         public string Ejecutar(string comando)
         {
             _salidaApp.Recoger(true);
-            lock (_hudVistos) _hudVistos.Clear();
-            if (_hud != null)
-                lock (_hudVistos) _hudVistos.Add(_hud);
             string aviso = null;
             var (verbo, resto) = Partir(comando);
             try
@@ -241,6 +235,10 @@ namespace Terminal
                 case "scan":
                     Escanear(resto);
                     return null;
+                case "red":
+                case "network":
+                    Xamarin.Essentials.Connectivity.SendConnectivityChanged(LeerSiNo(resto) ? Xamarin.Essentials.NetworkAccess.Internet : Xamarin.Essentials.NetworkAccess.None);
+                    return null;
                 default:
                     throw new ErrorOrden("orden desconocida: " + verbo + " (ayuda: help)");
             }
@@ -350,11 +348,7 @@ namespace Terminal
 
         // ---------------------------------------------------------------- dialogs, HUD, camera
 
-        internal void MostrarHud(string mensaje) => EnBucle(() =>
-        {
-            _hud = mensaje;
-            lock (_hudVistos) _hudVistos.Add(mensaje);
-        });
+        internal void MostrarHud(string mensaje) => EnBucle(() => _hud = mensaje);
 
         internal void QuitarHud() => EnBucle(() => _hud = null);
 

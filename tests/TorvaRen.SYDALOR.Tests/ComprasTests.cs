@@ -16,7 +16,6 @@ namespace TorvaRen.SYDALOR.Tests
             _salida = salida;
         }
 
-        /// <summary>Logs in as admin, picks the company and opens Recepción de Compras.</summary>
         /// <summary>Almacén Central, Ferretería Industrial Vasca, order PC-2026-0501 and a delivery note.</summary>
         static string Pedido501(Sesion sesion) =>
             sesion.Ejecutar("elegir cmbAlmacenOrigen 2", "elegir cmbProveedor 1", "elegir cmbPedido 1", "escribir txtNAlbaran ALB-7781");

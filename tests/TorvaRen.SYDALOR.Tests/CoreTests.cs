@@ -60,7 +60,7 @@ namespace TorvaRen.SYDALOR.Tests
             {
                 sesion.ConfigurarUrl("http://127.0.0.1:9");
                 var pantalla = sesion.Ejecutar("tocar test");
-                Assert.Contains("lblMensaje: ", pantalla);
+                Assert.Contains("lblMensaje: Connection refused (127.0.0.1:9)", pantalla);
                 Assert.DoesNotContain("Test Correcto", sesion.Consola.SalidaConsola);
                 Assert.Empty(sesion.Consola.Errores);
             }

@@ -66,7 +66,9 @@ namespace TorvaRen.SYDALOR.Tests
                 Assert.Contains("Nº Orden: OF-2026-0901", detalles);
                 Assert.Contains("Fecha Fin: " + Dia(1), detalles);
                 Assert.Contains("Und. Fabricar: 10.00", detalles);
-                Assert.Contains("Nº Orden: OF-2026-0901", sesion.Ejecutar("tocar Actualizar"));
+                // The order changes at the service; Actualizar reads it again.
+                sesion.DatosApi.BuscarEmpresa(1).BuscarOrden(901).QFabricada = 4;
+                Assert.Contains("Und. Fabricadas: 4.00", sesion.Ejecutar("tocar Actualizar"));
 
                 // The tab loads when it appears.
                 var materiales = sesion.Ejecutar("tocar Materiales");

@@ -50,8 +50,8 @@ namespace TorvaRen.SYDALOR.Tests
                 sesion.Ejecutar("elegir cmbAlmacen 2", "tocar Empezar", "escribir txtCodBarras TORN-M8", "intro txtCodBarras", "escribir ntxtCantidad 118");
                 Assert.Contains("lblMensaje: Lectura registrada: TORN-M8: 118.", sesion.Ejecutar("tocar Aceptar"));
 
-                // Lot item: lot and location typed by the operator.
-                sesion.Ejecutar("escribir txtCodBarras ACE-5W30", "intro txtCodBarras", "escribir ntxtCantidad 35", "escribir txtLote L2602", "elegir cmbUbicacion 5");
+                // Lot item read as a GS1-128 code: item and lot come from the scan, the location is picked.
+                sesion.Ejecutar("escanear (01)ACE-5W30(10)L2602", "escribir ntxtCantidad 35", "elegir cmbUbicacion 5");
                 Assert.Contains("lblMensaje: Lectura registrada: ACE-5W30 lote L2602 en A-02-01: 35.", sesion.Ejecutar("tocar Aceptar"));
 
                 // The same item counted again: the service refuses, the page offers to overwrite.
@@ -84,6 +84,10 @@ namespace TorvaRen.SYDALOR.Tests
                 Assert.Contains("cmbUbicacion [Ubicación]: «Rack 02, hueco A1» (desactivado)", sesion.Pantalla);
                 sesion.Ejecutar("escribir ntxtCantidad 38");
                 Assert.Contains("lblMensaje: Lectura registrada: ZUMO-NAR matrícula 000103 lote Z0907 en R02-A1: 38.", sesion.Ejecutar("tocar Aceptar"));
+
+                // A label of a serial item, in Delegación Málaga: the serial and a count are entered.
+                sesion.Ejecutar("atras", "elegir listViewMenu 1", "elegir cmbAlmacen 4", "tocar Empezar", "escanear MT000109", "escribir txtNSerie BE-5003", "escribir ntxtCantidad 1");
+                Assert.Contains("lblMensaje: Lectura registrada: BAL-ETIQ matrícula 000109 n/s BE-5003: 1.", sesion.Ejecutar("tocar Aceptar"));
 
                 // A label the service does not know: its message, and the rejected label leaves the field.
                 sesion.Ejecutar("escribir txtMatricula MT009999", "intro txtMatricula");
@@ -180,6 +184,7 @@ namespace TorvaRen.SYDALOR.Tests
                 // Serial item: Done in the serial field adds that serial number.
                 sesion.Ejecutar("escribir txtCodBarras TAL-18V", "intro txtCodBarras", "escribir txtNSerie SN-1004", "intro txtNSerie");
                 Assert.Contains("lblMensaje: Ajuste realizado: alta del número de serie SN-1004 de TAL-18V en ALM01.", sesion.Pantalla);
+                Assert.Contains("lblMensaje: Ajuste realizado: alta del número de serie SN-1005 de TAL-18V en ALM01.", sesion.Ejecutar("escanear SN-1005"));
 
                 // The stock query (GetInfoArticulo) shows the new stock.
                 sesion.Ejecutar("atras", "elegir listViewMenu 5", "escribir txtIDArticulo TORN-M8", "tocar Buscar");

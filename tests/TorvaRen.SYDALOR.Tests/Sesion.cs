@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Terminal;
 using Xunit.Abstractions;
 
@@ -27,6 +28,9 @@ namespace TorvaRen.SYDALOR.Tests
 
         /// <summary>The Api stand-in's address (http://127.0.0.1:port), or null without it.</summary>
         public string UrlApi { get; }
+
+        /// <summary>The Api stand-in's state, to change it at the service between two commands.</summary>
+        public Api.Datos DatosApi => _api.Services.GetRequiredService<Api.Datos>();
 
         /// <summary>
         /// Starts the app. The local database goes to a new folder (the app keeps it in

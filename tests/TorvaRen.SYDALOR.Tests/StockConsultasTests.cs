@@ -135,10 +135,10 @@ namespace TorvaRen.SYDALOR.Tests
                 Assert.Contains("    2. A-01-01\n    3. Tienda, estante 1\n", sesion.Pantalla.Replace("\r\n", "\n"));
                 sesion.Ejecutar("elegir cmbUbicacionDestino 2", "tocar Aceptar");
 
-                // A-01-01 now exists in two warehouses: the cards go by warehouse, then article.
+                // A-01-01 now exists in two warehouses: the cards go by article, warehouse only breaking ties.
                 sesion.Ejecutar("atras", "elegir listViewMenu 6", "escribir txtIDUbicacion A-01-01", "tocar Buscar");
-                Assert.Contains("    1. Almacen: Almacén Central | TORN-M8 - Tornillo hexagonal M8x40 (caja 100) | Lote: | F.Cad: | Stock: 120\n"
-                    + "    2. Almacen: Tienda Bilbao | ACE-5W30 - Aceite motor 5W30 5 L | Lote: L2601 | F.Cad: 30 Sep 2027 | Stock: 2\n", sesion.Pantalla.Replace("\r\n", "\n"));
+                Assert.Contains("    1. Almacen: Tienda Bilbao | ACE-5W30 - Aceite motor 5W30 5 L | Lote: L2601 | F.Cad: 30 Sep 2027 | Stock: 2\n"
+                    + "    2. Almacen: Almacén Central | TORN-M8 - Tornillo hexagonal M8x40 (caja 100) | Lote: | F.Cad: | Stock: 120\n", sesion.Pantalla.Replace("\r\n", "\n"));
                 sesion.Ejecutar("escribir txtIDUbicacion X-99", "tocar Buscar");
                 Assert.Contains("lblMensaje: La ubicación X-99 no existe.", sesion.Pantalla);
                 Assert.Empty(sesion.Consola.Errores);
@@ -146,7 +146,7 @@ namespace TorvaRen.SYDALOR.Tests
         }
 
         [Fact]
-        public void VerMatricula_RechazaLoQueNoEsMatriculaYOrdenaPorAlmacen()
+        public void VerMatricula_RechazaLoQueNoEsMatriculaYOrdenaPorArticulo()
         {
             using (var sesion = Abrir(2, 7))
             {
@@ -155,8 +155,8 @@ namespace TorvaRen.SYDALOR.Tests
                 Assert.Contains("transactionList (vacía)", sesion.Pantalla);
 
                 sesion.Ejecutar("escribir txtMatricula MT000108", "tocar Buscar");
-                Assert.Contains("    1. Almacen: Centro Logístico Sevilla | PAL-EUR - Palé europeo 1200x800 | Ubicacion: EXPED | 000108 | Lote: | F.Cad: | Stock: 4\n"
-                    + "    2. Almacen: Delegación Málaga | LOTE-DESAY - Lote desayuno (zumo, galletas, agua) | Ubicacion: M-02 | 000108 | Lote: | F.Cad: | Stock: 8\n",
+                Assert.Contains("    1. Almacen: Delegación Málaga | LOTE-DESAY - Lote desayuno (zumo, galletas, agua) | Ubicacion: M-02 | 000108 | Lote: | F.Cad: | Stock: 8\n"
+                    + "    2. Almacen: Centro Logístico Sevilla | PAL-EUR - Palé europeo 1200x800 | Ubicacion: EXPED | 000108 | Lote: | F.Cad: | Stock: 4\n",
                     sesion.Pantalla.Replace("\r\n", "\n"));
                 Assert.Empty(sesion.Consola.Errores);
             }

@@ -44,7 +44,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                 // The warehouse is read without a null check; an unselected warehouse throws here
                 // and is reported through the catch block.
                 linea.IDAlmacen = this.cmbAlmacen.SelectedValue.ToString();
-                linea.IDArticulo = this.txtCodBarras.Text;
+                linea.IDArticulo = await Helpers.Utils.GetTrozoCodigoBarras(this.txtCodBarras.Text, "01");
                 // The quantity goes through its string form before conversion, so parsing follows
                 // the current culture.
                 linea.Cantidad = Convert.ToDouble(this.ntxtCantidadLote.Value.ToString());

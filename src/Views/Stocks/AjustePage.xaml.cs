@@ -154,7 +154,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                         }
                         else
                         {
-                            model.IDArticulo = txtCodBarras.Text;
+                            model.IDArticulo = await Utils.GetTrozoCodigoBarras(txtCodBarras.Text, "01");
                         }
                         model.Cantidad = Convert.ToDouble(ntxtCantidad.Value.ToString());
                         model.GestionStockPorLotes = bArticuloPorLotes;
@@ -204,6 +204,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                             if (bArticuloPorNSerie)
                             {
                                 resetearValoresZonaCB(true);
+                                return;
                             }
                             else
                             {

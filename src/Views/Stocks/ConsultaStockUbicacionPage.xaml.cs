@@ -121,9 +121,11 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                             {
                                 if (resultStock.StockArticulo.Count > 0)
                                 {
-                                    // Cards are sorted by warehouse, then by article within
-                                    // each warehouse.
-                                    viewModel.DataGridStock = resultStock.StockArticulo.OrderBy(x => x.IDAlmacen).ThenBy(x => x.IDArticulo).ToObservableCollection();
+                                    // OrderBy then OrderBy re-sorts the whole list by IDArticulo;
+                                    // since LINQ's OrderBy is stable, cards with equal article
+                                    // keep IDAlmacen order, so warehouse acts only as a
+                                    // tie-breaker.
+                                    viewModel.DataGridStock = resultStock.StockArticulo.OrderBy(x => x.IDAlmacen).OrderBy(x => x.IDArticulo).ToObservableCollection();
                                 }
                             }
                         }

@@ -150,7 +150,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                         // The label is cleaned the same way as in realizarBusquedaMatricula, so
                         // the label sent matches the one that was searched.
                         inventario.Matricula = Utils.GetMatriculaLimpia(this.txtMatricula.Text); ;
-                        inventario.IDArticulo = this.txtCodBarras.Text;
+                        inventario.IDArticulo = await Utils.GetTrozoCodigoBarras(this.txtCodBarras.Text, "01");
                         inventario.Cantidad = Convert.ToDouble(this.ntxtCantidad.Value.ToString());
                         inventario.GestionStockPorLotes = this.bArticuloPorLotes;
                         inventario.GestionStockPorNSerie = this.bArticuloPorNSerie;

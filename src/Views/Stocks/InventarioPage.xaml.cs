@@ -141,7 +141,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                         }
                         else
                         {
-                            inventario.IDArticulo = txtCodBarras.Text;
+                            inventario.IDArticulo = await Utils.GetTrozoCodigoBarras(txtCodBarras.Text, "01");
                         }
                         // The quantity is converted through its string form. Validation has
                         // already rejected null and negative values, so zero is the smallest count
@@ -645,6 +645,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                                 // 0. A line can therefore only be accepted once a count of zero or
                                 // more has been entered.
                                 ntxtCantidad.Value = -1;
+                                ntxtCantidad.IsEnabled = true;
                                 txtNSerie.Focus();
                             }
                             else

@@ -179,9 +179,9 @@ namespace TorvaRen.SYDALOR.Views.Stocks
         {
             if (txtLote.Text != string.Empty)
             {
-                // Origin locations are filtered by the raw txtCodBarras text here, while
-                // realizarBusqueda passes the extracted item code.
-                await RellenarUbicaciones(cmbAlmacenOrigen.SelectedValue.ToString(), true, txtCodBarras.Text, txtLote.Text); //rellenar ubicaciones con el articulo - lote.
+                // Origin locations are filtered by the item code taken out of txtCodBarras, as
+                // realizarBusqueda does.
+                await RellenarUbicaciones(cmbAlmacenOrigen.SelectedValue.ToString(), true, await Utils.GetTrozoCodigoBarras(txtCodBarras.Text, "01"), txtLote.Text); //rellenar ubicaciones con el articulo - lote.
                 if (viewModel.UbicacionesOrigenCollection.Count == 0)
                 {
                     mostrarMensaje("No existen ubicaciones en el almacen de origen para el lote especificado.", Color.Red);
@@ -227,7 +227,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                     using (new HUD("Consultando Nº de Serie, espere por favor..."))
                     {
                         StocksService StocksService = new StocksService();
-                        Response response = await StocksService.GetExisteNSerieAlmacen(txtCodBarras.Text, cmbAlmacenOrigen.SelectedValue.ToString(), txtNSerie.Text);
+                        Response response = await StocksService.GetExisteNSerieAlmacen(await Utils.GetTrozoCodigoBarras(txtCodBarras.Text, "01"), cmbAlmacenOrigen.SelectedValue.ToString(), txtNSerie.Text);
                         if (response.IsSuccess)
                         {
                             // The serial number is stored in the Lote property because the grid
@@ -812,7 +812,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                         }
                         else
                         {
-                            transferencia.IDArticulo = txtCodBarras.Text; //Articulo.
+                            transferencia.IDArticulo = await Utils.GetTrozoCodigoBarras(txtCodBarras.Text, "01"); //Articulo.
                         }
                         // Cantidad is always sent. In plate mode it is not checked here and holds
                         // whatever the numeric box contains, 0 after a plate lookup unless the

@@ -109,9 +109,10 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                             List<Models.Stocks.ArticuloStock> list = response.StockArticulo;
                             if (list != null && list.Count > 0)
                             {
-                                // Rows are sorted by warehouse, then by article within each
-                                // warehouse.
-                                viewModel.DataGridStock = list.OrderBy(x => x.IDAlmacen).ThenBy(x => x.IDArticulo).ToObservableCollection();
+                                // Both sorts are stable, so the list ends up grouped by
+                                // IDArticulo, and rows sharing an article keep their IDAlmacen
+                                // order.
+                                viewModel.DataGridStock = list.OrderBy(x => x.IDAlmacen).OrderBy(x => x.IDArticulo).ToObservableCollection();
                             }
                         }
                         else
