@@ -1,4 +1,4 @@
-using TorvaRen.SYDALOR.Helpers;
+﻿using TorvaRen.SYDALOR.Helpers;
 using TorvaRen.SYDALOR.Interfaces;
 using TorvaRen.SYDALOR.Models;
 using TorvaRen.SYDALOR.Services;
@@ -74,11 +74,9 @@ namespace TorvaRen.SYDALOR.ViewModels
                 TextoMensajeLog += "Sincronizando parametros.....";
                 MaestroService _MaestroService = new MaestroService();
                 var parametrosResponse = await _MaestroService.GetParametrosGlobales();
-                // Parameters are deleted before the result is checked, so a failed request leaves
-                // the table empty until the next successful sync.
-                _dataService.DeleteAll<ParametrosGlobales>();
                 if (parametrosResponse.IsSuccess)
                 {
+                    _dataService.DeleteAll<ParametrosGlobales>();
                     if (parametrosResponse.Parametros != null)
                     {
                         for (int rg = 0; rg <= parametrosResponse.Parametros.Count - 1; rg++)

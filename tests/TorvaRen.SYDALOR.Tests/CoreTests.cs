@@ -145,6 +145,11 @@ namespace TorvaRen.SYDALOR.Tests
                 Assert.Contains("Ultima Sincronizacion: " + Bd.First<User>().FechaUltimaSincronizacion, pantalla);
                 Assert.Equal("SIN-LOTE", Helpers.Utils.GetLotePorDefectoRecepcionCompra());
                 Assert.Equal("1.0.0", Bd.First<Models.Configuracion>().VersionAPI);
+
+                // A failed parameter request keeps the stored parameters.
+                sesion.DatosApi.Usuarios.Find(u => u.Usuario == "admin").Password = "otra";
+                Assert.Contains("No hay nada que sincronizar", sesion.Ejecutar("tocar btnSincronizar"));
+                Assert.Equal("SIN-LOTE", Helpers.Utils.GetLotePorDefectoRecepcionCompra());
                 Assert.Empty(sesion.Consola.Errores);
             }
         }

@@ -78,7 +78,7 @@ namespace TorvaRen.SYDALOR.ViewModels.Administracion
                     // Replaces the collection instead of refilling it. Bindings update through the
                     // property change notification.
                     UsuariosCollection = response.Registros.OrderBy(x => (x.NombreUsuario)).ToObservableCollection();
-                    if (UsuariosCollection != null) SinRegistros = false; else SinRegistros = true;
+                    if (UsuariosCollection.Count != 0) SinRegistros = false; else SinRegistros = true;
                 }
                 else
                 {

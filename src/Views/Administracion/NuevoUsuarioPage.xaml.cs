@@ -165,9 +165,12 @@ namespace TorvaRen.SYDALOR.Views.Administracion
             lblMensaje.HeightRequest = 100;
             lblMensaje.Text = sMensaje;
             // The label stays visible at full opacity, then fades over 6000 ms before collapsing.
-            // A new message resets opacity and height and starts its own fade.
-            await lblMensaje.FadeTo(0, 6000, Easing.SpringIn);
-            lblMensaje.HeightRequest = 0;
+            // A new message resets opacity and height and starts its own fade; the cancelled
+            // earlier fade then leaves the label as it is.
+            if (!await lblMensaje.FadeTo(0, 6000, Easing.SpringIn))
+            {
+                lblMensaje.HeightRequest = 0;
+            }
         }
 
         private bool ValidarInformacion()
