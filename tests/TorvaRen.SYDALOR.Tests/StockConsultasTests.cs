@@ -63,8 +63,11 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = Abrir(1, 4))
             {
+                // Reading the item again drops the serials read before.
                 sesion.Ejecutar("elegir cmbAlmacenOrigen 2", "elegir cmbAlmacenDestino 4", "escribir txtCodBarras TAL-18V", "intro txtCodBarras",
-                    "escribir ntxtCantidad 2", "escribir txtNSerie SN-1001", "intro txtNSerie");
+                    "escribir txtNSerie SN-1003", "intro txtNSerie", "intro txtCodBarras");
+                Assert.Contains("dataGridNSeriesLeidos: (Nº Serie) (vacía)", sesion.Pantalla);
+                sesion.Ejecutar("escribir ntxtCantidad 2", "escribir txtNSerie SN-1001", "intro txtNSerie");
                 Assert.Contains("lblMensaje: Numero de serie correcto.", sesion.Pantalla);
                 sesion.Ejecutar("escribir txtNSerie SN-2001", "intro txtNSerie");
                 Assert.Contains("lblMensaje: El Numero de serie no existe en el almacen de Origen.", sesion.Pantalla);
@@ -183,6 +186,14 @@ namespace TorvaRen.SYDALOR.Tests
         {
             using (var sesion = Abrir(2, 9))
             {
+                // A warehouse the service refuses: its message, and the previous warehouse's locations are gone.
+                sesion.Ejecutar("elegir cmbAlmacen 3");
+                sesion.DatosApi.BuscarEmpresa(2).Almacenes.RemoveAll(a => a.IDAlmacen == "MAL");
+                Assert.Contains("lblMensaje: El almacén MAL no existe.", sesion.Ejecutar("elegir cmbAlmacen 4"));
+                Assert.Contains("cmbUbicacion [Ubicación]: «» (vacía)", sesion.Pantalla);
+                // The blank location is no location: nothing is sent.
+                sesion.Ejecutar("elegir cmbAlmacen 3", "elegir cmbUbicacion 1", "escribir txtMatricula MT000107");
+                Assert.Contains("lblMensaje: Introduzca Ubicación", sesion.Ejecutar("tocar Desbloquear"));
                 sesion.Ejecutar("elegir cmbAlmacen 3", "elegir cmbUbicacion 3", "escribir txtMatricula MT000107");
                 Assert.Contains("lblMensaje: Matrícula 000107 desbloqueada y ubicada en CEN / R01-A2.", sesion.Ejecutar("tocar Desbloquear"));
                 sesion.Ejecutar("elegir cmbAlmacen 3", "elegir cmbUbicacion 3", "escribir txtMatricula MT000107");

@@ -43,10 +43,10 @@ namespace TorvaRen.SYDALOR.ViewModels.Stocks {
         }
 
         public void addElement(Object e) {
-            // The collection is created lazily through the field, so no change notice is raised
-            // and a binding made while it was null does not see the new collection.
+            // The collection is created lazily through the property, so its change notice lets a
+            // binding made while it was null see the new collection.
             if (solicitudesCollection == null)
-                solicitudesCollection = new ObservableCollection<SolicitudTransferenciaAlmacenada>();
+                SolicitudesCollection = new ObservableCollection<SolicitudTransferenciaAlmacenada>();
 
             SolicitudTransferenciaAlmacenada solicitud = (SolicitudTransferenciaAlmacenada)e;
             solicitudesCollection.Add(solicitud);

@@ -161,10 +161,10 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             lblMensaje.HeightRequest = 100;
             lblMensaje.Text = sMensaje;
             // Each message fades over four seconds and then collapses to zero height so it no
-            // longer takes space. A newer message resets opacity and height while an older fade
-            // may still be running.
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-            lblMensaje.HeightRequest = 0;
+            // longer takes space. A newer message resets opacity and height and cancels an older
+            // fade, which then leaves the height alone.
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
 
         private async Task obtenerRazonesBloqueo()

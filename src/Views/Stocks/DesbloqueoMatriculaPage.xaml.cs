@@ -30,13 +30,13 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             this.viewModel = (DesbloqueoMatriculaViewModel)this.BindingContext;
         }
 
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             base.OnAppearing();
 
             try
             {
-                RellenarAlmacenes();
+                await RellenarAlmacenes();
             }
             catch (Exception ex)
             {
@@ -97,6 +97,12 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             else if (ssAlmacen == string.Empty)
             {
                 mostrarMensaje("Introduzca Almacen", Color.Red);
+
+                return;
+            }
+            else if (ssUbicacion == string.Empty)
+            {
+                mostrarMensaje("Introduzca Ubicación", Color.Red);
 
                 return;
             }
@@ -177,16 +183,16 @@ namespace TorvaRen.SYDALOR.Views.Stocks
         {
             Almacen itemSeleccionado = (Almacen)e.Value;
 
-            // Locations are loaded only for a warehouse with a non-empty id. Other selections
-            // leave the current location list as it is.
-            if (itemSeleccionado.IDAlmacen != string.Empty)
+            // Locations are loaded only for a selected warehouse with a non-empty id. Other
+            // selections (none, or the blank entry) leave the current location list as it is.
+            if (itemSeleccionado != null && itemSeleccionado.IDAlmacen != string.Empty)
             {
                 await Task.Delay(1);
                 await RellenarUbicaciones(itemSeleccionado.IDAlmacen, string.Empty, string.Empty);
             }
         }
 
-        async void RellenarAlmacenes()
+        async Task RellenarAlmacenes()
         {
             using HUD Hud = new HUD("Cargando Almacenes, espere por favor...");
 
@@ -232,6 +238,11 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                     viewModel.UbicacionesCollection.Clear();
                 }
             }
+            else
+            {
+                viewModel.UbicacionesCollection.Clear();
+                mostrarMensaje(respuestaAlmacenes.Message, Color.Red);
+            }
         }
 
         async void resetearValores()
@@ -254,10 +265,10 @@ namespace TorvaRen.SYDALOR.Views.Stocks
 
             // The label starts hidden (height 0, opacity 0). Each call makes it fully visible at
             // 100 high, then fades it out over 4000 ms and collapses it again. A newer message
-            // overrides the colour and text of one still fading.
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-
-            lblMensaje.HeightRequest = 0;
+            // overrides the colour and text of one still fading and cancels its fade, which then
+            // does not collapse it.
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
     }
 }

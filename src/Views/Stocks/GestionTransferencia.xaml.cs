@@ -98,10 +98,10 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             lblMensaje.Text = sMensaje;
 
             // The banner fades over 4 seconds and then collapses to zero height. A new message
-            // during the fade resets opacity and height, but the earlier fade still finishes and
-            // collapses it.
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-            lblMensaje.HeightRequest = 0;
+            // during the fade resets opacity and height and cancels the earlier fade, which then
+            // does not collapse it.
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
         #endregion [Mostrar Mensaje - Desarrollador]
 

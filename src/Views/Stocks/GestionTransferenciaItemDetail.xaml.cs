@@ -56,9 +56,10 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             lblMensaje.Opacity = 1;
             lblMensaje.HeightRequest = 100;
             lblMensaje.Text = sMensaje;
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-            // Collapses the label once the 4-second fade ends so it stops taking space.
-            lblMensaje.HeightRequest = 0;
+            // Collapses the label once the 4-second fade ends so it stops taking space; a fade
+            // cancelled by a newer message leaves it.
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
     }
 }

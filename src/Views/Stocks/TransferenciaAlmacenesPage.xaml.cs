@@ -328,6 +328,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                                 bArticuloPorLotes = false;
                                 zonaLotes.IsVisible = false;
                                 txtLote.Text = string.Empty;
+                                viewModel.DataGridNSerieLeidos.Clear();
                             }
                             else
                             {
@@ -785,11 +786,10 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             lblMensaje.Opacity = 1;
             lblMensaje.HeightRequest = 100;
             lblMensaje.Text = sMensaje;
-            // FadeTo is awaited for 6 seconds. A second message during that time restarts the
-            // label at full opacity while the first call still collapses the height when its fade
-            // ends.
-            await lblMensaje.FadeTo(0, 6000, Easing.SpringIn);
-            lblMensaje.HeightRequest = 0;
+            // FadeTo is awaited for 6 seconds. A second message during that time cancels the
+            // first fade, which then returns true and leaves the height to the newer message.
+            if (!await lblMensaje.FadeTo(0, 6000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
 
         private async void btnAceptar_Clicked(object sender, EventArgs e)
