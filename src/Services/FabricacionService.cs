@@ -196,7 +196,7 @@ namespace TorvaRen.SYDALOR.Services
 
                 string cadenaAPI = new Configuracion().URLServicioAPI() + "/" + "API.asmx/" + "GetOrdenesFabricacionLineaMaterial";
 
-                cadenaAPI = cadenaAPI + "?IDOrden=" + sIDOrden + "&IDAlmacen=" + sIDAlmacen + "&IDComponente=" + sIDComponente;
+                cadenaAPI = cadenaAPI + "?IDOrden=" + Uri.EscapeDataString(sIDOrden) + "&IDAlmacen=" + Uri.EscapeDataString(sIDAlmacen) + "&IDComponente=" + Uri.EscapeDataString(sIDComponente);
 
 
                 var response = await client.GetAsync(cadenaAPI);

@@ -67,17 +67,27 @@ namespace TorvaRen.SYDALOR.Tests
                 Assert.Contains("Fecha Fin: " + Dia(1), detalles);
                 Assert.Contains("Und. Fabricar: 10.00", detalles);
                 // The order changes at the service; Actualizar reads it again.
-                sesion.DatosApi.BuscarEmpresa(1).BuscarOrden(901).QFabricada = 4;
+                var orden = sesion.DatosApi.BuscarEmpresa(1).BuscarOrden(901);
+                orden.QFabricada = 4;
                 Assert.Contains("Und. Fabricadas: 4.00", sesion.Ejecutar("tocar Actualizar"));
 
                 // The tab loads when it appears.
                 var materiales = sesion.Ejecutar("tocar Materiales");
                 Assert.Contains("1. Cod. Componente: CHAP-2MM | Chapa acero 2 mm 1x2 m | Cantidad: 20.000 | Pendiente: 15.000", materiales);
                 Assert.Contains("2. Cod. Componente: PERF-L40 | Perfil L 40x40 acero 2 m | Cantidad: 40.000 | Pendiente: 40.000", materiales);
+                // A refresh that finds no order (its start moved) keeps the order for the next one.
+                orden.DiasInicio -= 60;
+                Assert.Contains("SIN REGISTROS", sesion.Ejecutar("tocar Actualizar"));
+                orden.DiasInicio += 60;
+                Assert.Contains("2. Cod. Componente: PERF-L40", sesion.Ejecutar("tocar Actualizar"));
 
                 var operaciones = sesion.Ejecutar("tocar Operaciones");
                 Assert.Contains("1. Secuencia: 10 | Cod. Operacion: CORTE | Corte de chapa", operaciones);
                 Assert.Contains("4. Secuencia: 40 | Cod. Operacion: MONT | Montaje y embalaje", operaciones);
+                orden.DiasInicio -= 60;
+                Assert.Contains("no empieza entre", sesion.Ejecutar("tocar Actualizar"));
+                orden.DiasInicio += 60;
+                Assert.Contains("4. Secuencia: 40 | Cod. Operacion: MONT", sesion.Ejecutar("responder OK", "tocar Actualizar"));
                 Assert.Empty(sesion.Consola.Errores);
             }
         }
@@ -130,6 +140,8 @@ namespace TorvaRen.SYDALOR.Tests
                 sesion.Abrir(2, "Fabricación", 1);
                 sesion.Ejecutar("doble listView 1", "tocar Materiales");
                 sesion.Ejecutar("elegir listViewMateriales 3");
+                // Accepted before any pallet is read: nothing is sent without an origin.
+                Assert.Contains("El Almacen no puede estar vacio.", sesion.Ejecutar("elegir cmbUbicacionDestino 2", "tocar btnAceptar"));
 
                 Assert.Contains("La matrícula 000999 no existe.", sesion.Ejecutar("escribir txtMatricula MT000999", "intro txtMatricula"));
                 var leida = sesion.Ejecutar("escribir txtMatricula MT000102", "intro txtMatricula");
@@ -193,6 +205,12 @@ namespace TorvaRen.SYDALOR.Tests
                 var preparados = sesion.Ejecutar("tocar Materiales Preparados");
                 Assert.Contains("1. Cod. Componente: CHAP-2MM | Chapa acero 2 mm 1x2 m | Cantidad: 20.000 | Preparadas: 5.000", preparados);
                 Assert.DoesNotContain("PERF-L40", preparados);
+                // A refresh that finds nothing prepared keeps the order for the next one.
+                var chapa = sesion.DatosApi.BuscarEmpresa(1).BuscarOrden(901).Materiales.Find(m => m.IDComponente == "CHAP-2MM");
+                chapa.QPreparadaApp = 0;
+                Assert.Contains("SIN REGISTROS", sesion.Ejecutar("tocar Actualizar"));
+                chapa.QPreparadaApp = 5;
+                Assert.Contains("1. Cod. Componente: CHAP-2MM", sesion.Ejecutar("tocar Actualizar"));
                 Assert.Empty(sesion.Consola.Errores);
             }
         }

@@ -30,7 +30,9 @@ namespace TorvaRen.SYDALOR.Models.Fabricacion
         /// <summary>
         /// Child lists arrive from the service and are not stored as columns by SQLite-net.
         /// </summary>
+        [Ignore]
         public List<OrdenFabricacionMateriales> Materiales { get; set; }
+        [Ignore]
         public List<OrdenFabricacionOperaciones> Operaciones { get; set; }
 
     }

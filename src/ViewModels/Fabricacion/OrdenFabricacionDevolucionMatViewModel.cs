@@ -123,9 +123,8 @@ namespace TorvaRen.SYDALOR.ViewModels.Fabricacion
                     // This assigns a new collection rather than filling the cleared one, so the
                     // view rebinds through the property change.
                     OrdenesCollection = response.Ordenes.OrderBy(x => x.NOrden).ToObservableCollection();
-                    // SinRegistros here tests only for a null collection, so an empty result list
-                    // leaves it false.
-                    SinRegistros = (OrdenesCollection == null) ? true : false;
+                    // An empty result list sets SinRegistros.
+                    SinRegistros = (OrdenesCollection.Count == 0) ? true : false;
                 }
                 else
                 {
@@ -168,9 +167,9 @@ namespace TorvaRen.SYDALOR.ViewModels.Fabricacion
                 ResponseOrdenFabricacion response = await FabricacionService.GetOrdenesFabricacionDevolucion(OrdenActual.IDOrden);
                 if (response.IsSuccess)
                 {
-                    // Index 0 throws when the service returns no orders; that lands in the catch
-                    // block, which shows the error and leaves the selection null.
-                    OrdenSeleccionada = response.Ordenes.OrderBy(x => x.NOrden).ToObservableCollection()[0];
+                    // No order back leaves the selection null, which the check below shows as no
+                    // records.
+                    OrdenSeleccionada = response.Ordenes.OrderBy(x => x.NOrden).FirstOrDefault();
 
                     if (OrdenSeleccionada != null && OrdenSeleccionada.Materiales != null && OrdenSeleccionada.Materiales.Count > 0)
                         SinRegistros = false;
@@ -181,6 +180,10 @@ namespace TorvaRen.SYDALOR.ViewModels.Fabricacion
                 {
                     SinRegistros = true;
                 }
+                // Without a new order the screen stays cleared, but the field keeps the current one
+                // so that the next refresh can request it again.
+                if (_ordenSeleccionada == null)
+                    _ordenSeleccionada = OrdenActual;
             }
             catch (Exception e)
             {

@@ -77,8 +77,8 @@ namespace TorvaRen.SYDALOR.ViewModels.Fabricacion
                 {
                     // Lines with the largest quantity still to prepare come first.
                     MaterialesOrden = response.Materiales.OrderByDescending(x => x.QPendientePreparar).ToObservableCollection();
-                    // Only a null collection sets SinRegistros; an empty list leaves it false.
-                    SinRegistros = (MaterialesOrden != null) ? false : true;
+                    // An empty list sets SinRegistros.
+                    SinRegistros = (MaterialesOrden.Count != 0) ? false : true;
                 }
                 else
                 {

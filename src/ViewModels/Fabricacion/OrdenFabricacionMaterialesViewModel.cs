@@ -86,9 +86,9 @@ namespace TorvaRen.SYDALOR.ViewModels.Fabricacion
                 ResponseOrdenFabricacion response = await FabricacionService.GetOrdenesFabricacion(OrdenActual.IDOrden, OrdenActual.FechaInicio.Value, OrdenActual.FechaInicio.Value);
                 if (response.IsSuccess)
                 {
-                    // Index 0 throws on an empty result; the catch block then shows the error with
-                    // the selection already cleared.
-                    OrdenSeleccionada = response.Ordenes.OrderBy(x => x.NOrden).ToObservableCollection()[0];
+                    // An empty result leaves the selection null, which the check below shows as no
+                    // records.
+                    OrdenSeleccionada = response.Ordenes.OrderBy(x => x.NOrden).FirstOrDefault();
 
                     if (OrdenSeleccionada != null && OrdenSeleccionada.Materiales != null && OrdenSeleccionada.Materiales.Count > 0)
                         SinRegistros = false;
@@ -99,6 +99,10 @@ namespace TorvaRen.SYDALOR.ViewModels.Fabricacion
                 {
                     SinRegistros = true;
                 }
+                // Without a new order the screen stays cleared, but the field keeps the current one
+                // so that the next refresh can request it again.
+                if (_ordenSeleccionada == null)
+                    _ordenSeleccionada = OrdenActual;
             }
             catch (Exception e)
             {

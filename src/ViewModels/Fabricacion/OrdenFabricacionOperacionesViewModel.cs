@@ -83,8 +83,9 @@ namespace TorvaRen.SYDALOR.ViewModels.Fabricacion
                 ResponseOrdenFabricacion response = await FabricacionService.GetOrdenesFabricacion(OrdenActual.IDOrden, OrdenActual.FechaInicio.Value, OrdenActual.FechaInicio.Value);
                 if (response.IsSuccess)
                 {
-                    // Index 0 throws when no order comes back; the catch block reports it.
-                    OrdenSeleccionada = response.Ordenes.OrderBy(x => x.NOrden).ToObservableCollection()[0];
+                    // No order back leaves the selection null, which the check below shows as no
+                    // records.
+                    OrdenSeleccionada = response.Ordenes.OrderBy(x => x.NOrden).FirstOrDefault();
 
                     if (OrdenSeleccionada != null && OrdenSeleccionada.Operaciones != null && OrdenSeleccionada.Operaciones.Count > 0)
                         SinRegistros = false;
@@ -96,6 +97,10 @@ namespace TorvaRen.SYDALOR.ViewModels.Fabricacion
                     SinRegistros = true;
                     await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Opps!! Error", response.Message, "OK");
                 }
+                // Without a new order the screen stays cleared, but the field keeps the current one
+                // so that the next refresh can request it again.
+                if (_ordenSeleccionada == null)
+                    _ordenSeleccionada = OrdenActual;
             }
             catch (Exception e)
             {

@@ -120,8 +120,8 @@ namespace TorvaRen.SYDALOR.ViewModels.Fabricacion
                 if (response.IsSuccess)
                 {   
                     OrdenesCollection = response.Ordenes.OrderBy(x => x.NOrden).ToObservableCollection();
-                    // Only a null collection sets SinRegistros; an empty list leaves it false.
-                    SinRegistros = (OrdenesCollection == null) ? true : false;
+                    // An empty list sets SinRegistros.
+                    SinRegistros = (OrdenesCollection.Count == 0) ? true : false;
                 }
                 else
                 {

@@ -22,7 +22,7 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
             if (_viewModelPadre.FechaInicioDesde != null && _viewModelPadre.FechaInicioDesde != desde)
             {
                 datFechaInicioDesde.Date = _viewModelPadre.FechaInicioDesde.Value;
-                datFechaInicioHasta.Date = _viewModelPadre.FechaInicioHasta.Value;
+                datFechaInicioHasta.NullableDate = _viewModelPadre.FechaInicioHasta;
             }
             else
             {

@@ -251,11 +251,11 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
                                         ntxtCantidadInfo.Value = response.StockArticulo[0].StockFisico;
                                         // Guardamos el almacen origen para cuando se realice la transferencia!
                                         this.IDAlmacenOrigen = response.StockArticulo[0].IDAlmacen;
-                                        // When the pallet holds less than the needed quantity, the
+                                        // When the pallet holds less than the pending quantity, the
                                         // amount is lowered to the pallet stock. Otherwise the
                                         // pending quantity already shown is kept and focus moves
                                         // on to let the user adjust it.
-                                        if (viewModel.lineaMaterialSeleccionado.QNecesaria > response.StockArticulo[0].StockFisico)
+                                        if (viewModel.lineaMaterialSeleccionado.QPendientePreparar > response.StockArticulo[0].StockFisico)
                                         {
                                             ntxtCantidad.Value = response.StockArticulo[0].StockFisico;
                                         }
@@ -365,10 +365,9 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
             // para aquellos que se le pida se le piden los parametros
             if (zonaLotes.IsVisible)
             {
-                // The origin warehouse is only set by a successful pallet scan. For lot-managed
-                // items without a pallet it stays null, and a null does not equal string.Empty, so
-                // this check lets it through.
-                if (IDAlmacenOrigen == string.Empty)
+                // The origin warehouse is only set by a successful pallet scan, so it is required
+                // with a pallet; without one the origin is the picked location.
+                if (viewModel.lineaMaterialSeleccionado.IsVisibleMatricula && string.IsNullOrEmpty(IDAlmacenOrigen))
                 {
                     mostrarMensaje("El Almacen no puede estar vacio.", Color.Red);
                     return;
@@ -378,7 +377,7 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
                 // comes from the origin-location picker.
                 if (viewModel.lineaMaterialSeleccionado.IsVisibleMatricula)
                 {
-                    if (txtUbicacionMatricula.Text == string.Empty)
+                    if (string.IsNullOrEmpty(txtUbicacionMatricula.Text))
                     {
                         mostrarMensaje("La Ubicacion no puede estar vacia.", Color.Red);
                         return;
@@ -410,7 +409,7 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
                     return;
                 }
 
-                if (txtLote.Text == string.Empty)
+                if (string.IsNullOrEmpty(txtLote.Text))
 
                 {
                     mostrarMensaje("El Lote no puede estar vacio.", Color.Red);
