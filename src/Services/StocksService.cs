@@ -1016,7 +1016,7 @@ namespace TorvaRen.SYDALOR.Services
                 string cadenaAPI = new Configuracion().URLServicioAPI() + "/API.asmx/" + "GetComprobarLineaSolicitud";
 
                 cadenaAPI = cadenaAPI + "?NSolicitud=" + solicitud.NSolicitud + "&IdSolicitud=" + solicitud.IdSolicitud + "&Articulo=" +
-                    articulo + "&DesArticulo=" + desarticulo + "&Cantidad=" + cantidad;
+                    articulo + "&DesArticulo=" + Uri.EscapeDataString(desarticulo) + "&Cantidad=" + cantidad;
 
                 HttpResponseMessage response = await client.GetAsync(cadenaAPI);
 
@@ -1054,7 +1054,7 @@ namespace TorvaRen.SYDALOR.Services
                         {
                             cadenaAPI = new Configuracion().URLServicioAPI() + "/API.asmx/" + "InsertComprobarLineaSolicitud";
                             cadenaAPI = cadenaAPI + "?NSolicitud=" + solicitud.NSolicitud + "&IdSolicitud=" + solicitud.IdSolicitud + "&Articulo=" +
-                                articulo + "&DesArticulo=" + desarticulo + "&Cantidad=" + cantidad;
+                                articulo + "&DesArticulo=" + Uri.EscapeDataString(desarticulo) + "&Cantidad=" + cantidad;
 
                             // The insert reuses the client and its headers from the check. Only
                             // its status code is looked at, and its body is never read.

@@ -68,6 +68,15 @@ namespace TorvaRen.SYDALOR.Tests
                 Assert.Contains(Hoy + " |  | TORN-M8 | 119 |  |  |  | ", sesion.Pantalla);
                 Assert.DoesNotContain("| TORN-M8 | 118 |", sesion.Pantalla);
                 Assert.Contains(Hoy + " |  | ACE-5W30 | 35 | A-02-01 | L2602 |  | ", sesion.Pantalla);
+
+                // A warehouse whose locations the service cannot give: its message, and the previous
+                // warehouse's locations are not offered for it.
+                sesion.Ejecutar("atras");
+                sesion.DatosApi.BuscarEmpresa(1).Almacenes.RemoveAll(a => a.IDAlmacen == "ALM02");
+                Assert.Contains("lblMensaje: El almacén ALM02 no existe.", sesion.Ejecutar("elegir cmbAlmacen 4"));
+                sesion.Ejecutar("tocar Empezar", "escribir txtCodBarras (01)ACE-5W30(10)L2602", "intro txtCodBarras");
+                Assert.Contains("lblMensaje: No existen ubicaciones en el almacen a Inventariar.", sesion.Pantalla);
+                Assert.DoesNotContain("Pasillo A", sesion.Pantalla);
                 Assert.Empty(sesion.Consola.Errores);
             }
         }

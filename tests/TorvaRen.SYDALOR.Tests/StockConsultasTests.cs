@@ -227,6 +227,11 @@ namespace TorvaRen.SYDALOR.Tests
                 sesion.Ejecutar("elegir cmbNSolicitud 1");
                 Assert.Contains("    1. TORN-M8 | Tornillo hexagonal M8x40 (caja 100) | 4\n", sesion.Pantalla.Replace("\r\n", "\n"));
                 Assert.DoesNotContain("| 3\n", sesion.Pantalla.Replace("\r\n", "\n"));
+
+                // A description with '#', '&' and '+' reaches the service whole.
+                sesion.DatosApi.BuscarEmpresa(1).BuscarArticulo("TORN-M8").DescArticulo = "Tornillo M8 #100 & arandela +5";
+                sesion.Ejecutar("escribir ArticuloEntry TORN-M8", "intro ArticuloEntry", "escribir CantidadEntry 1", "tocar Insertar");
+                Assert.Contains("    1. TORN-M8 | Tornillo M8 #100 & arandela +5 | 1\n", sesion.Pantalla.Replace("\r\n", "\n"));
                 Assert.Empty(sesion.Consola.Errores);
             }
         }

@@ -7,9 +7,9 @@ namespace TorvaRen.SYDALOR.Models.Stocks
     /// </summary>
     public class Ubicacion
     {
-        [PrimaryKey]
+        [Indexed(Name = "UbicacionAlmacen", Order = 1, Unique = true)]
         public string IDUbicacion { get; set; }
-        [PrimaryKey]
+        [Indexed(Name = "UbicacionAlmacen", Order = 2, Unique = true)]
         public string IDAlmacen { get; set; }
         public string DescUbicacion { get; set; }       
     }

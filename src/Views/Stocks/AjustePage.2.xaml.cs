@@ -143,11 +143,12 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                             ntxtCantidadPendiente.Value = 0;
 
                             // A serial-tracked item is adjusted one unit at a time, so the
-                            // quantity is fixed at 1 and the next scan goes to the serial number.
-                            // The quantity field's enabled state is not changed on this path.
+                            // quantity is fixed at 1, the quantity field is disabled, and the next
+                            // scan goes to the serial number.
                             if (respuestaStock.StockArticulo[0].GestionStockPorNSerie)
                             {
                                 ntxtCantidad.Value = 1;
+                                ntxtCantidad.IsEnabled = false;
                                 txtNSerie.Focus();
                             }
                             else
@@ -410,7 +411,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
         /// <summary>
         /// This runs as fire-and-forget. The banner is shown at full opacity, fades over 4000 ms,
         /// and then collapses to zero height. A message sent during a running fade changes the text
-        /// and colour, and the earlier fade can still collapse the banner when it finishes.
+        /// and colour; the earlier fade is then cancelled and leaves the banner's height alone.
         /// </summary>
         private async void mostrarMensaje(string sMensaje, Color colorFondo)
         {
@@ -419,8 +420,8 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             lblMensaje.Opacity = 1;
             lblMensaje.HeightRequest = 100;
             lblMensaje.Text = sMensaje;
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-            lblMensaje.HeightRequest = 0;
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
     }
 }

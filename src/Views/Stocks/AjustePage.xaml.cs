@@ -540,9 +540,9 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                             if (respuestaStock.InfoArticulo[0].GestionStockPorNSerie)
                             {
                                 // Serial-numbered items always adjust one unit, and the quantity
-                                // field stays disabled after the reset so the operator cannot
-                                // change it.
+                                // field is disabled so the operator cannot change it.
                                 this.ntxtCantidad.Value = 1;
+                                this.ntxtCantidad.IsEnabled = false;
                                 this.txtNSerie.Focus();
                             }
                             else

@@ -53,9 +53,9 @@ namespace TorvaRen.SYDALOR.Views.Stocks
         }
         private async void cmbAlmacen_SelectionChanged(object sender, Syncfusion.XForms.ComboBox.SelectionChangedEventArgs e)
         {
-            // Moves focus only for a real warehouse, so the empty selection set on reset leaves
-            // focus where it is.
-            if (((Almacen)e.Value).IDAlmacen != string.Empty)
+            // Moves focus only for a real warehouse, so the empty selection set on reset (or no
+            // selection at all) leaves focus where it is.
+            if (e.Value != null && ((Almacen)e.Value).IDAlmacen != string.Empty)
             {
                 // Yields once so the selection change settles before focus moves to the location
                 // field.
@@ -98,8 +98,8 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             // The fade runs for 6000 ms, and the height collapses to 0 only afterwards so the
             // hidden label stops taking up space. Callers do not await this method, so it returns
             // before the fade ends.
-            await lblMensaje.FadeTo(0, 6000, Easing.SpringIn);
-            lblMensaje.HeightRequest = 0;
+            if (!await lblMensaje.FadeTo(0, 6000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
         private async void btnAceptar_Clicked(object sender, EventArgs e)
         {

@@ -154,7 +154,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                         inventario.Cantidad = Convert.ToDouble(this.ntxtCantidad.Value.ToString());
                         inventario.GestionStockPorLotes = this.bArticuloPorLotes;
                         inventario.GestionStockPorNSerie = this.bArticuloPorNSerie;
-                        inventario.IDUbicacion = this.cmbUbicacion.SelectedValue.ToString();
+                        inventario.IDUbicacion = this.cmbUbicacion.SelectedValue?.ToString();
 
                         // The expiry date is sent only for lot-managed items. For serial-managed
                         // items only the serial, held in txtLote, is sent.
@@ -393,6 +393,11 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                         viewModel.UbicacionesCollection.Clear();
                     }
                 }
+                else
+                {
+                    viewModel.UbicacionesCollection.Clear();
+                    mostrarMensaje(responseUbicacion.Message, Color.Red);
+                }
             }
         }
 
@@ -564,8 +569,8 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             this.lblMensaje.HeightRequest = 100;
             this.lblMensaje.Text = sMensaje;
 
-            await this.lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-            this.lblMensaje.HeightRequest = 0;
+            if (!await this.lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                this.lblMensaje.HeightRequest = 0;
         }
         #endregion
     }

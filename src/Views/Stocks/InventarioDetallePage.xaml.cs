@@ -151,9 +151,8 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             lblMensaje.HeightRequest = 100;
             lblMensaje.Text = sMensaje;
 
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-
-            lblMensaje.HeightRequest = 0;
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
 
         /// <summary>

@@ -804,8 +804,8 @@ namespace TorvaRen.SYDALOR.Views.Stocks
 
         /// <summary>
         /// Locations are sorted by description. A successful response with no list empties the
-        /// collection. A failed response leaves the previous warehouse's locations in place and
-        /// shows no message.
+        /// collection. A failed response empties it too and shows the service's message, so the
+        /// previous warehouse's locations are not offered.
         /// </summary>
         private async Task RellenarUbicaciones(String IDAlmacen)
         {
@@ -826,6 +826,11 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                         viewModel.UbicacionesCollection.Clear();
                     }
                 }
+                else
+                {
+                    viewModel.UbicacionesCollection.Clear();
+                    mostrarMensaje(response.Message, Color.Red);
+                }
             }
         }
 
@@ -841,8 +846,8 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             lblMensaje.Opacity = 1;
             lblMensaje.HeightRequest = 100;
             lblMensaje.Text = sMensaje;
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-            lblMensaje.HeightRequest = 0;
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
     }
 }
