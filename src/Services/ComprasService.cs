@@ -260,7 +260,7 @@ namespace TorvaRen.SYDALOR.Services
                 client.DefaultRequestHeaders.Add("VersionDispositivo", Utils.GetVersionDispositivo().ToString());
                 // IDLineaPedido is an int and is formatted with the current culture by string
                 // interpolation. Only sIDArticulo and sNPedido are free text.
-                string cadenaAPI = $@"{new Configuracion().URLServicioAPI()}/API.asmx/GetLineaPedidosCompraArticulo?IDArticulo={sIDArticulo}&NPedido={sNPedido}&IDLineaPedido={IDLineaPedido}";
+                string cadenaAPI = $@"{new Configuracion().URLServicioAPI()}/API.asmx/GetLineaPedidosCompraArticulo?IDArticulo={Uri.EscapeDataString(sIDArticulo)}&NPedido={Uri.EscapeDataString(sNPedido)}&IDLineaPedido={IDLineaPedido}";
 
                 var response = await client.GetAsync(cadenaAPI);
 

@@ -441,7 +441,7 @@ namespace TorvaRen.SYDALOR.Services
 
                 Configuracion LeecConfig = new Configuracion();
 
-                var cadenaAPI = @$"{LeecConfig.URLServicioAPI()}/API.asmx/{"GetPedidoVentaLineaArticulo"}?IDArticulo={sIDArticulo}&IDPedido={iIDPedido}";
+                var cadenaAPI = @$"{LeecConfig.URLServicioAPI()}/API.asmx/{"GetPedidoVentaLineaArticulo"}?IDArticulo={Uri.EscapeDataString(sIDArticulo)}&IDPedido={iIDPedido}";
 
                 var response = await client.GetAsync(cadenaAPI);
 

@@ -149,9 +149,8 @@ namespace TorvaRen.SYDALOR.ViewModels.Ventas
                     // filling the one cleared above, is what raises the change notification.
                     PedidosCollection = pedidos.Pedidos.OrderBy(x => x.NPedido).ToObservableCollection();
 
-                    // This tests only for a null collection, so an empty result still leaves
-                    // SinRegistros false.
-                    SinRegistros = PedidosCollection != null ? false : true;
+                    // An empty result sets SinRegistros, so the empty state shows.
+                    SinRegistros = PedidosCollection.Count > 0 ? false : true;
                 }
                 else
                 {

@@ -145,7 +145,7 @@ namespace TorvaRen.SYDALOR.ViewModels.Ventas
                     // The result is a new collection and is assigned through the setter, which
                     // raises the change notice so bindings pick up the new instance.
                     PedidosCollection = response.Pedidos.OrderBy(x => x.NPedido).ToObservableCollection();
-                    if (PedidosCollection != null)
+                    if (PedidosCollection.Count > 0)
                         SinRegistros = false;
                     else
                         SinRegistros = true;
@@ -194,7 +194,7 @@ namespace TorvaRen.SYDALOR.ViewModels.Ventas
                 {
                     LineasPedidosCollection = response.Lineas.OrderByDescending(x => x.QPendiente).ToObservableCollection();
 
-                    if (LineasPedidosCollection != null)
+                    if (LineasPedidosCollection.Count > 0)
                         SinRegistros = false;
                     else
                         SinRegistros = true;

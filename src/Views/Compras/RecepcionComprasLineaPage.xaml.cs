@@ -252,7 +252,7 @@ namespace TorvaRen.SYDALOR.Views.Compras
                 if (respuestaPedidos.IsSuccess)
                 {
 
-                    if (respuestaPedidos.InfoLinea != null)
+                    if (respuestaPedidos.InfoLinea != null && respuestaPedidos.InfoLinea.Count > 0)
                     {
 
                         // Only the first element of InfoLinea is used, here and in
@@ -282,8 +282,15 @@ namespace TorvaRen.SYDALOR.Views.Compras
                         }
 
                     }
-                    
+                    else
+                    {
+                        mostrarMensaje("ERROR: No se ha encontrado la linea del pedido.", Color.Red);
+                    }
 
+                }
+                else
+                {
+                    mostrarMensaje("ERROR: " + respuestaPedidos.Message, Color.Red);
                 }
 
             }
@@ -389,7 +396,7 @@ namespace TorvaRen.SYDALOR.Views.Compras
 
         /// <summary>
         /// This is fire-and-forget. The banner fades over 4000 ms and then collapses to zero
-        /// height, so a newer message can overlap a fading one.
+        /// height, unless a newer message has cancelled the fade and taken the banner over.
         /// </summary>
         private async void mostrarMensaje(string sMensaje, Color color)
         {
@@ -398,8 +405,8 @@ namespace TorvaRen.SYDALOR.Views.Compras
             lblMensaje.Opacity = 1;
             lblMensaje.HeightRequest = 100;
             lblMensaje.Text = sMensaje;
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-            lblMensaje.HeightRequest = 0;
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
 
         private void txtMatricula_Completed(object sender, EventArgs e)
@@ -436,7 +443,7 @@ namespace TorvaRen.SYDALOR.Views.Compras
                 if (respuestaStockArticuloMatricula.IsSuccess)
                 {
                     //Actualizar las cantidades disponibles en la linea
-                    ntxtCantidad.Value = (string)Utils.Nz(respuestaStockArticuloMatricula.StockArticulo[0].StockFisico.ToString(), string.Empty);
+                    ntxtCantidad.Value = respuestaStockArticuloMatricula.StockArticulo[0].StockFisico;
 
                     await Task.Delay(1);
                     cmbUbicacion.Focus();

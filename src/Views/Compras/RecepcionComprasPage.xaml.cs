@@ -250,6 +250,12 @@ namespace TorvaRen.SYDALOR.Views.Compras
                         //Limpiamos los datagrid por si habia datos de otro Pedido;
                         viewModel.DataGridDatos.Clear();
                     }
+                    else
+                    {
+                        VaciarFormulario();
+                        viewModel.PedidosCollection.Clear();
+                        viewModel.DataGridDatos.Clear();
+                    }
                 }
                 else
                 {
@@ -422,7 +428,7 @@ namespace TorvaRen.SYDALOR.Views.Compras
             {
                 // This checks pending lines on the server, not in the local grid, so lines
                 // recorded for other orders in this session are counted too. If the call fails,
-                // bTieneRegistros stays false and the page closes without asking.
+                // the error is shown and the page stays open.
                 ResponseRecepcionPedidoCompra respuestaPedidos = await comprasService.GetLineasRecepcionadasCompraTerminal();
                 if (respuestaPedidos.IsSuccess == true)
                 {
@@ -431,19 +437,28 @@ namespace TorvaRen.SYDALOR.Views.Compras
                         bTieneRegistros = true;
                     }
                 }
+                else
+                {
+                    mostrarMensaje(respuestaPedidos.Message, Color.Red);
+                    return;
+                }
             }
 
             if (bTieneRegistros == true)
             {
                 // Answering SI both closes the page and deletes every received line that has not
-                // been submitted. The delete result is not checked, so the page closes even if it
-                // fails.
+                // been submitted. If the delete fails, the error is shown and the page stays open.
                 bCerrar = await Application.Current.MainPage.DisplayAlert("Confirmacion", "Hay lineas sin Tramitar. ¿Desea Salir y eliminar las lineas recepcionadas sin tramitar?", "SI", "NO");
                 
                 if (bCerrar)
                 {
                     //Eliminamos las lineas sin tramitar
-                    await comprasService.SetEliminarLineasRecepcionTerminal(0);
+                    ResponseRecepcionPedidoCompra respuestaEliminar = await comprasService.SetEliminarLineasRecepcionTerminal(0);
+                    if (respuestaEliminar.IsSuccess == false)
+                    {
+                        mostrarMensaje(respuestaEliminar.Message, Color.Red);
+                        bCerrar = false;
+                    }
                 }
             }
             else
@@ -601,10 +616,9 @@ namespace TorvaRen.SYDALOR.Views.Compras
             lblMensaje.Text = sMensaje;
 
             // The banner fades out over 2000 ms. Its height is then collapsed so it stops taking
-            // space in grid row 0.
-            await lblMensaje.FadeTo(0, 2000, Easing.SpringIn);
-
-            lblMensaje.HeightRequest = 0;
+            // space in grid row 0, unless a newer message cancelled the fade.
+            if (!await lblMensaje.FadeTo(0, 2000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
     }
 }

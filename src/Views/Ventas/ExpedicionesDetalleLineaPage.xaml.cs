@@ -225,7 +225,7 @@ namespace TorvaRen.SYDALOR.Views.Ventas
             var sMatricula = txtMatricula.Text;
             // The line break a scanner may append is removed before the emptiness check, so a scan
             // of only a line break counts as empty.
-            sMatricula = sMatricula.Replace("\r\n", "");
+            sMatricula = sMatricula.Replace("\r\n", "").Replace("\n", "");
 
             if (sMatricula == string.Empty)
             {
@@ -306,6 +306,10 @@ namespace TorvaRen.SYDALOR.Views.Ventas
                                     if (res.StockArticulo[nCont].FechaCaducidad != null)
                                     {
                                         txtFechaCaducidadMatricula.Text = res.StockArticulo[nCont].FechaCaducidad.ToString();
+                                    }
+                                    else
+                                    {
+                                        txtFechaCaducidadMatricula.Text = "";
                                     }
 
                                     ntxtCantidadInfo.Value = res.StockArticulo[nCont].StockFisico;
@@ -513,9 +517,9 @@ namespace TorvaRen.SYDALOR.Views.Ventas
             lblMensaje.HeightRequest = 100;
             lblMensaje.Text = sMensaje;
             // The message fades out over four seconds, then its height drops back to 0 so it stops
-            // taking space.
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-            lblMensaje.HeightRequest = 0;
+            // taking space, unless a newer message cancelled the fade.
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
 
         private void txtMatriculaPicking_Completed(object sender, EventArgs e)
