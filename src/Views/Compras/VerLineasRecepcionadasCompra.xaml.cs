@@ -106,9 +106,10 @@ namespace TorvaRen.SYDALOR.Views.Compras
 
             lblMensaje.HeightRequest = 125;
             lblMensaje.Text = sMensaje;
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-            // Collapses the label after the 4-second fade so it takes no space.
-            lblMensaje.HeightRequest = 0;
+            // Collapses the label after the 4-second fade so it takes no space, unless a newer
+            // message cancelled the fade.
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
 
     }

@@ -197,7 +197,8 @@ namespace TorvaRen.SYDALOR.Views.Ventas
 
         /// <summary>
         /// async void so the caller does not wait for the fade. The label is collapsed back to zero
-        /// height after the two-second fade so it takes no space.
+        /// height after the two-second fade so it takes no space, unless a newer message cancelled
+        /// the fade.
         /// </summary>
         private async void mostrarMensaje(string sMensaje, Color color)
         {
@@ -208,9 +209,8 @@ namespace TorvaRen.SYDALOR.Views.Ventas
 
             lblMensaje.Text = sMensaje;
 
-            await lblMensaje.FadeTo(0, 2000, Easing.SpringIn);
-
-            lblMensaje.HeightRequest = 0;
+            if (!await lblMensaje.FadeTo(0, 2000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
     }
 }

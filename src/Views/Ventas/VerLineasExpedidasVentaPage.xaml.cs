@@ -87,9 +87,9 @@ namespace TorvaRen.SYDALOR.Views.Ventas
             lblMensaje.HeightRequest = 125;
             lblMensaje.Text = sMensaje;
             // Fades out over 4000 ms, then collapses the banner to zero height so it stops taking
-            // space.
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-            lblMensaje.HeightRequest = 0;
+            // space, unless a newer message cancelled the fade.
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
     }
 }
