@@ -621,8 +621,8 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
             lblMensaje.Opacity = 1;
             lblMensaje.HeightRequest = 100;
             lblMensaje.Text = sMensaje;
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-            lblMensaje.HeightRequest = 0;
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
         #endregion
     }

@@ -191,8 +191,8 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             lblMensaje.Text = sMensaje;
             // Fades the banner over four seconds, then collapses it to zero height so it takes no
             // space until the next message.
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-            lblMensaje.HeightRequest = 0;
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
     }
 

@@ -178,9 +178,8 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             lblMensaje.Text = sMensaje;
             // Fades the label out over 4000 ms; until the fade ends the label keeps its height of
             // 125, then collapses to 0.
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-
-            lblMensaje.HeightRequest = 0;
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
 
         #endregion

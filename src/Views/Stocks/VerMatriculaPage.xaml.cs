@@ -151,8 +151,8 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             lblMensaje.Text = sMensaje;
             // The fade runs for 4000 ms, then the height drops to 0 so the hidden label no longer
             // takes up the top row.
-            await lblMensaje.FadeTo(0, 4000, Easing.SpringIn);
-            lblMensaje.HeightRequest = 0;
+            if (!await lblMensaje.FadeTo(0, 4000, Easing.SpringIn))
+                lblMensaje.HeightRequest = 0;
         }
     }
 }
