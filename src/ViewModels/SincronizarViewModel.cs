@@ -1,4 +1,4 @@
-﻿using TorvaRen.SYDALOR.Helpers;
+using TorvaRen.SYDALOR.Helpers;
 using TorvaRen.SYDALOR.Interfaces;
 using TorvaRen.SYDALOR.Models;
 using TorvaRen.SYDALOR.Services;
