@@ -42,9 +42,9 @@ namespace TorvaRen.SYDALOR.Services
                     //Obtengo resultado
                     var result = await response.Content.ReadAsStringAsync();
                     result = Utils.RemplazaCadenaNullJson(result);
-                    Response ListRes = JsonConvert.DeserializeObject<Response>(result);
+                    Response respuestaServicio = JsonConvert.DeserializeObject<Response>(result);
 
-                    return ListRes;
+                    return respuestaServicio;
                 }
                 else
                 {
@@ -80,7 +80,6 @@ namespace TorvaRen.SYDALOR.Services
 
                 //Ejecuto servicio
                 HttpClient client = new HttpClient();
-                Models.User user = new Models.User();
 
                 client.DefaultRequestHeaders.Add("ApiKey", "YOUR_API_KEY");
                 client.DefaultRequestHeaders.Add("IDEmpresa", Helpers.Utils.GetEmpresaSeleccionadaUsuario().ToString());
@@ -100,9 +99,9 @@ namespace TorvaRen.SYDALOR.Services
                     var result = await response.Content.ReadAsStringAsync();
                     result = Utils.RemplazaCadenaNullJson(result);
 
-                    ResponseGruposUsuario ListRes = JsonConvert.DeserializeObject<ResponseGruposUsuario>(result);
+                    ResponseGruposUsuario respuestaServicio = JsonConvert.DeserializeObject<ResponseGruposUsuario>(result);
 
-                    return ListRes;
+                    return respuestaServicio;
                 }
                 else
                 {
@@ -139,7 +138,6 @@ namespace TorvaRen.SYDALOR.Services
                 //Ejecuto servicio
                 HttpClient client = new HttpClient();
 
-                Models.User user = new Models.User();
                 client.DefaultRequestHeaders.Add("ApiKey", "YOUR_API_KEY");
                 client.DefaultRequestHeaders.Add("IDEmpresa", Helpers.Utils.GetEmpresaSeleccionadaUsuario().ToString());
                 client.DefaultRequestHeaders.Add("Usuario", Helpers.Utils.GetDatUsuarioSesion("usuario").ToString());
@@ -159,9 +157,9 @@ namespace TorvaRen.SYDALOR.Services
                     var result = await response.Content.ReadAsStringAsync();
                     result = Utils.RemplazaCadenaNullJson(result);
 
-                    ResponseUsuarioSYDALOR ListRes = JsonConvert.DeserializeObject<ResponseUsuarioSYDALOR>(result);
+                    ResponseUsuarioSYDALOR respuestaServicio = JsonConvert.DeserializeObject<ResponseUsuarioSYDALOR>(result);
 
-                    return ListRes;
+                    return respuestaServicio;
                 }
                 else
                 {
@@ -220,9 +218,9 @@ namespace TorvaRen.SYDALOR.Services
                     //Obtengo resultado
                     var result = await response.Content.ReadAsStringAsync();
                     result = Utils.RemplazaCadenaNullJson(result);
-                    Response ListRes = JsonConvert.DeserializeObject<Response>(result);
+                    Response respuestaServicio = JsonConvert.DeserializeObject<Response>(result);
 
-                    return ListRes;
+                    return respuestaServicio;
                 }
                 else
                 {

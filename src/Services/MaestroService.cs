@@ -25,8 +25,6 @@ namespace TorvaRen.SYDALOR.Services
 
                 var client = new System.Net.Http.HttpClient();
 
-                var user = new User();
-
                 client.DefaultRequestHeaders.Add("ApiKey", "YOUR_API_KEY");
                 client.DefaultRequestHeaders.Add("IDEmpresa", Utils.GetEmpresaSeleccionadaUsuario().ToString());
                 client.DefaultRequestHeaders.Add("Usuario", Utils.GetDatUsuarioSesion("usuario").ToString());
