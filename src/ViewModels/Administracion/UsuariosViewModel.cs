@@ -70,8 +70,8 @@ namespace TorvaRen.SYDALOR.ViewModels.Administracion
                 // pending.
                 UsuariosCollection.Clear();
 
-                var UsuariosService = new AdministracionService();
-                var response = await UsuariosService.GetUsuarios();
+                var administracionService = new AdministracionService();
+                var response = await administracionService.GetUsuarios();
 
                 if (response.IsSuccess)
                 {

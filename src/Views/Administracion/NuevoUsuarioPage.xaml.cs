@@ -66,10 +66,10 @@ namespace TorvaRen.SYDALOR.Views.Administracion
                     // unchanged.
                     if (responseInfo.Registros != null)
                     {
-                        var myGruposList = responseInfo.Registros.ToObservableCollection();
+                        var gruposRecibidos = responseInfo.Registros.ToObservableCollection();
                         // The groups are sorted by DescGrupo, the member the combo box displays,
                         // so the list reads alphabetically.
-                        viewModel.GruposUsuariosCollection = myGruposList.OrderBy(x => x.DescGrupo).ToObservableCollection();
+                        viewModel.GruposUsuariosCollection = gruposRecibidos.OrderBy(x => x.DescGrupo).ToObservableCollection();
                     }
                 }
                 else
@@ -83,10 +83,10 @@ namespace TorvaRen.SYDALOR.Views.Administracion
         {
             // Clearing first leaves exactly one "Crear Usuario" item if this method runs again.
             ToolbarItems.Clear();
-            ToolbarItems.Add(SetNuevoUsuarioToolBarItem());
+            ToolbarItems.Add(GetNuevoUsuarioToolBarItem());
         }
 
-        private ToolbarItem SetNuevoUsuarioToolBarItem()
+        private ToolbarItem GetNuevoUsuarioToolBarItem()
         {
             ToolbarItem oToolBarItem = new ToolbarItem();
             oToolBarItem.Text = "Crear Usuario";
