@@ -19,7 +19,7 @@ namespace TorvaRen.SYDALOR.ViewModels
 
         private DataService _dataService;
         private string _mensajeLogin;
-        private bool _IsVisibleMensajaLogin;
+        private bool _isVisibleMensajeLogin;
         private string usuario;
 
         public string MensajeLogin
@@ -36,12 +36,12 @@ namespace TorvaRen.SYDALOR.ViewModels
 
         public bool IsVisibleMensajeLogin
         {
-            get { return _IsVisibleMensajaLogin; }
+            get { return _isVisibleMensajeLogin; }
             set
             {
-                if (_IsVisibleMensajaLogin == value)
+                if (_isVisibleMensajeLogin == value)
                     return;
-                _IsVisibleMensajaLogin = value;
+                _isVisibleMensajeLogin = value;
                 OnPropertyChanged("IsVisibleMensajeLogin");
             }
         }
@@ -204,7 +204,7 @@ namespace TorvaRen.SYDALOR.ViewModels
                             // default address.
                             if (bSinConfig)
                             {
-                                datConfig.UrlAPI = "http://10.0.2.2:44392";
+                                datConfig.UrlAPI = TorvaRen.SYDALOR.Helpers.Configuracion.cnURLBaseApi;
                                 _dataService.Insert(datConfig);
                             }
                             else

@@ -72,8 +72,8 @@ namespace TorvaRen.SYDALOR.ViewModels
                 VerMensajeLog = true;
 
                 TextoMensajeLog += "Sincronizando parametros.....";
-                MaestroService _MaestroService = new MaestroService();
-                var parametrosResponse = await _MaestroService.GetParametrosGlobales();
+                MaestroService maestroService = new MaestroService();
+                var parametrosResponse = await maestroService.GetParametrosGlobales();
                 if (parametrosResponse.IsSuccess)
                 {
                     _dataService.DeleteAll<ParametrosGlobales>();
@@ -123,7 +123,7 @@ namespace TorvaRen.SYDALOR.ViewModels
                 // as sign-in does.
                 if (bSinConfig)
                 {
-                    datConfig.UrlAPI = "http://10.0.2.2:44392";
+                    datConfig.UrlAPI = TorvaRen.SYDALOR.Helpers.Configuracion.cnURLBaseApi;
                     _dataService.Insert(datConfig);
                 }
                 else
