@@ -32,10 +32,10 @@ namespace TorvaRen.SYDALOR.Views
             _dataService = new DataService();
             // The header reads the first stored User, so a user record must already be saved
             // before this page is built.
-            var dataTableUser = _dataService.First<User>();
-            lblNombreCompleto.Text = dataTableUser.NombreUsuario;
-            lblGrupo.Text = dataTableUser.DescGrupo;
-            lblUltLogin.Text = "Ult. Login: " + dataTableUser.UltimoLogin;
+            var usuarioSesion = _dataService.First<User>();
+            lblNombreCompleto.Text = usuarioSesion.NombreUsuario;
+            lblGrupo.Text = usuarioSesion.DescGrupo;
+            lblUltLogin.Text = "Ult. Login: " + usuarioSesion.UltimoLogin;
 
             lblIdenDispositivo.Text = Utils.GetIdentDispositivo().ToString();
             lblVersion.Text = DependencyService.Get<IVersion>().VersionApp;

@@ -102,9 +102,9 @@ namespace TorvaRen.SYDALOR.Views
                         Pages.Add(id, nSubPageFab);
                         break;
                     case MenuType.Administrador:
-                        var nSubPageDin = new AppNavigationPage(new SubMenuPage() { BindingContext = new SubMenuViewModel(SubMenuViewModel.SubMenuType.Administrador), Title = "Administrador", IconImageSource = AppResOld.ic_local_atm });
-                        SetDetailIfNull(nSubPageDin);
-                        Pages.Add(id, nSubPageDin);
+                        var nSubPageAdmin = new AppNavigationPage(new SubMenuPage() { BindingContext = new SubMenuViewModel(SubMenuViewModel.SubMenuType.Administrador), Title = "Administrador", IconImageSource = AppResOld.ic_local_atm });
+                        SetDetailIfNull(nSubPageAdmin);
+                        Pages.Add(id, nSubPageAdmin);
                         break;
                     case MenuType.Ajustes:
                         var npageajustes = new AppNavigationPage(new AjustesPage() { BindingContext = new AjustesViewModel() { Navigation = Navigation }, Title = "Ajustes", IconImageSource = AppResOld.ic_settings });

@@ -27,10 +27,10 @@ namespace TorvaRen.SYDALOR.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            var Myuser = _dataService.First<User>();
+            var usuarioGuardado = _dataService.First<User>();
             // Runs on every appearance, so the date shown is re-read from the stored user record
             // each time the page comes back into view.
-            viewModel.FechaUltSincronizacion = Myuser.FechaUltimaSincronizacion;
+            viewModel.FechaUltSincronizacion = usuarioGuardado.FechaUltimaSincronizacion;
         }
 
     }
