@@ -78,12 +78,12 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
 			{
 				return true;
 			}
-			var orders = obj as OrdenFabricacion;
+			var orden = obj as OrdenFabricacion;
 			// Matching is a case-insensitive substring test on order number, description or
 			// article; any one match keeps the row.
-			if ((orders.NOrden.ToLower().Contains(searchBar.Text.ToLower()) ||
-			   (orders.DescArticulo.ToLower().Contains(searchBar.Text.ToLower())) ||
-			   (orders.IDArticulo.ToLower().Contains(searchBar.Text.ToLower()))))
+			if ((orden.NOrden.ToLower().Contains(searchBar.Text.ToLower()) ||
+			   (orden.DescArticulo.ToLower().Contains(searchBar.Text.ToLower())) ||
+			   (orden.IDArticulo.ToLower().Contains(searchBar.Text.ToLower()))))
 			{
 				return true;
 			}
@@ -123,7 +123,7 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
 					OrdenFabricacion item = (OrdenFabricacion)e.ItemData;
 					// The loading overlay is disposed when the using block ends, after the push
 					// has completed or failed.
-					using (var hub = new HUD("Cargando Orden de Fabricacion..."))
+					using (var hud = new HUD("Cargando Orden de Fabricacion..."))
 					{
 
 						//Create the tabbed page for the order detail
