@@ -27,11 +27,11 @@ namespace TorvaRen.SYDALOR.Services
         {
             try
             {
-                Request dclass = new Request
+                Request requestModel = new Request
                 {
                 };
 
-                string request = JsonConvert.SerializeObject(dclass);
+                string request = JsonConvert.SerializeObject(requestModel);
                 var content = new StringContent(request, Encoding.UTF8, "application/json");
 
                 // The headers identify the company, user session and device on each call. They are
@@ -91,11 +91,11 @@ namespace TorvaRen.SYDALOR.Services
         {
             try
             {
-                Request dclass = new Request
+                Request requestModel = new Request
                 {
                 };
 
-                string request = JsonConvert.SerializeObject(dclass);
+                string request = JsonConvert.SerializeObject(requestModel);
                 var content = new StringContent(request, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient();
@@ -142,11 +142,11 @@ namespace TorvaRen.SYDALOR.Services
         {
             try
             {
-                Request dclass = new Request
+                Request requestModel = new Request
                 {
                 };
 
-                string request = JsonConvert.SerializeObject(dclass);
+                string request = JsonConvert.SerializeObject(requestModel);
                 var content = new StringContent(request, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient();
@@ -194,11 +194,11 @@ namespace TorvaRen.SYDALOR.Services
         {
             try
             {
-                Request dclass = new Request
+                Request requestModel = new Request
                 {
                 };
 
-                string request = JsonConvert.SerializeObject(dclass);
+                string request = JsonConvert.SerializeObject(requestModel);
                 var content = new StringContent(request, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient();
@@ -244,11 +244,11 @@ namespace TorvaRen.SYDALOR.Services
         {
             try
             {
-                Request dclass = new Request
+                Request requestModel = new Request
                 {
                 };
 
-                string request = JsonConvert.SerializeObject(dclass);
+                string request = JsonConvert.SerializeObject(requestModel);
                 var content = new StringContent(request, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient();
@@ -299,11 +299,11 @@ namespace TorvaRen.SYDALOR.Services
             // finished.
             try
             {
-                Request dclass = new Request
+                Request requestModel = new Request
                 {
                 };
 
-                string request = JsonConvert.SerializeObject(dclass);
+                string request = JsonConvert.SerializeObject(requestModel);
                 var content = new StringContent(request, Encoding.UTF8, "application/json");
 
                 // Same headers as the other calls. Here ApiKey is set through the collection
@@ -356,14 +356,14 @@ namespace TorvaRen.SYDALOR.Services
         {
             try
             {
-                RequestRecepcionLineaCompra dclass = new RequestRecepcionLineaCompra
+                RequestRecepcionLineaCompra requestModel = new RequestRecepcionLineaCompra
                 {
                     LineaRecepcion = lineasRecepcionCompras
                 };
 
                 // The serialized body is also included in the tracked error further down, so the
                 // failing payload appears in App Center.
-                string request = JsonConvert.SerializeObject(dclass);
+                string request = JsonConvert.SerializeObject(requestModel);
                 var content = new StringContent(request, Encoding.UTF8, "application/json");
 
                 
@@ -415,11 +415,11 @@ namespace TorvaRen.SYDALOR.Services
         {
             try
             {
-                Request dclass = new Request
+                Request requestModel = new Request
                 {
                 };
 
-                string request = JsonConvert.SerializeObject(dclass);
+                string request = JsonConvert.SerializeObject(requestModel);
                 var content = new StringContent(request, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient()
@@ -472,11 +472,11 @@ namespace TorvaRen.SYDALOR.Services
         {
             try
             {
-                Request dclass = new Request
+                Request requestModel = new Request
                 {
                 };
 
-                string request = JsonConvert.SerializeObject(dclass);
+                string request = JsonConvert.SerializeObject(requestModel);
                 var content = new StringContent(request, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient();

@@ -46,13 +46,13 @@ namespace TorvaRen.SYDALOR.ViewModels.Compras
             if (selectedItem.GetType() == typeof(PedidoCompraRecepcion))
             {
                 // Nothing is deleted unless the operator answers "SI".
-                bool isRecord = await Application.Current.MainPage.DisplayAlert("Confirmacion", "Se va a eliminar la linea seleccionada. ¿Desea continuar?", "SI", "NO");
-                if (isRecord)
+                bool confirmado = await Application.Current.MainPage.DisplayAlert("Confirmacion", "Se va a eliminar la linea seleccionada. ¿Desea continuar?", "SI", "NO");
+                if (confirmado)
                 {
-                    var _selectedItem = (PedidoCompraRecepcion)selectedItem;
+                    var lineaRecepcion = (PedidoCompraRecepcion)selectedItem;
                     var compraserv = new ComprasService();
                     // The list is reloaded only if the server reports that the deletion succeeded.
-                    var response = await compraserv.SetEliminarLineasRecepcionTerminal(_selectedItem.IDRegistro);
+                    var response = await compraserv.SetEliminarLineasRecepcionTerminal(lineaRecepcion.IDRegistro);
                     if (response.IsSuccess)
                     {
                         try
@@ -64,19 +64,19 @@ namespace TorvaRen.SYDALOR.ViewModels.Compras
                                 // Emptied before the request, so the grid shows no stale lines
                                 // while waiting.
                                 dataGridDatos?.Clear();
-                                var _responselinearecepcion = await compraserv.GetLineasRecepcionadasCompraTerminal();
-                                if (_responselinearecepcion.IsSuccess)
+                                var respuestaLineas = await compraserv.GetLineasRecepcionadasCompraTerminal();
+                                if (respuestaLineas.IsSuccess)
                                 {
-                                    if (_responselinearecepcion.Registros != null)
+                                    if (respuestaLineas.Registros != null)
                                     {
-                                        if (_responselinearecepcion.Registros.Count > 0)
+                                        if (respuestaLineas.Registros.Count > 0)
                                         {
                                             // OrderBy is stable, so lines end up ordered by
                                             // IDArticulo, and lines with the same IDArticulo keep
                                             // their IDPedido order. For example,
                                             // (P2,A1),(P1,A1),(P1,A0) becomes
                                             // (P1,A0),(P1,A1),(P2,A1).
-                                            DataGridDatos = _responselinearecepcion.Registros.OrderBy(x => (x.IDPedido)).
+                                            DataGridDatos = respuestaLineas.Registros.OrderBy(x => (x.IDPedido)).
                                                     OrderBy(x => (x.IDArticulo)).ToObservableCollection();
                                             SinRegistros = false;
                                             // Skips the fallback below, which flags the list as

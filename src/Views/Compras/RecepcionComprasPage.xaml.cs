@@ -65,7 +65,7 @@ namespace TorvaRen.SYDALOR.Views.Compras
             ToolbarItems.Clear();
             ToolbarItems.Add(GetLineasRecepcionToolBarItem());
 
-            ToolbarItems.Add(SetTerminarRecepcionToolBarItem());
+            ToolbarItems.Add(GetTerminarRecepcionToolBarItem());
         }
 
 		#region Eventos Toolbar
@@ -88,7 +88,7 @@ namespace TorvaRen.SYDALOR.Views.Compras
             return addItem;
         }
 
-        private ToolbarItem SetTerminarRecepcionToolBarItem()
+        private ToolbarItem GetTerminarRecepcionToolBarItem()
         {
 
             var addItem = new ToolbarItem
@@ -481,9 +481,9 @@ namespace TorvaRen.SYDALOR.Views.Compras
                 viewModel.ProveedoresCollection.Clear();
                 viewModel.PedidosCollection.Clear();
 
-                StocksService Almacenservice = new StocksService();
+                StocksService almacenService = new StocksService();
 
-                ResponseAlmacen responseAlmacenes = await Almacenservice.GetAlmacenes(String.Empty, true);
+                ResponseAlmacen responseAlmacenes = await almacenService.GetAlmacenes(String.Empty, true);
 
                 if (responseAlmacenes.IsSuccess == true)
                 {

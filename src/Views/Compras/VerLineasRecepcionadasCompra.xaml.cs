@@ -54,20 +54,20 @@ namespace TorvaRen.SYDALOR.Views.Compras
                    
                     ComprasService cs = new ComprasService();
 
-                    ResponseRecepcionPedidoCompra pedidoEncontrado = await cs.GetLineasRecepcionadasCompraTerminal();
+                    ResponseRecepcionPedidoCompra respuestaLineas = await cs.GetLineasRecepcionadasCompraTerminal();
 
-                    if (pedidoEncontrado.IsSuccess)
+                    if (respuestaLineas.IsSuccess)
                     {
                         // When the call succeeds but Registros is null, SinRegistros keeps its
                         // previous value.
-                        if (pedidoEncontrado.Registros != null)
+                        if (respuestaLineas.Registros != null)
                         {
-                            if (pedidoEncontrado.Registros.Count > 0)
+                            if (respuestaLineas.Registros.Count > 0)
                             {
                                 // The second OrderBy replaces the first as the sort key; because
                                 // LINQ ordering is stable, rows with the same IDArticulo stay in
                                 // IDPedido order.
-                                viewModel.DataGridDatos = pedidoEncontrado.Registros.OrderBy(x => x.IDPedido).OrderBy(x => x.IDArticulo).ToObservableCollection();
+                                viewModel.DataGridDatos = respuestaLineas.Registros.OrderBy(x => x.IDPedido).OrderBy(x => x.IDArticulo).ToObservableCollection();
                                 viewModel.SinRegistros = false;
                             }
                             else
@@ -79,7 +79,7 @@ namespace TorvaRen.SYDALOR.Views.Compras
                     }
                     else
                     {
-                        mostrarMensaje(pedidoEncontrado.Message, Color.Red);
+                        mostrarMensaje(respuestaLineas.Message, Color.Red);
                         viewModel.SinRegistros = true;
                     }
 
