@@ -383,9 +383,9 @@ namespace TorvaRen.SYDALOR.Services
                 if (response.IsSuccessStatusCode)
                 {
 
-                    var respuexpedicionpedido = JsonConvert.DeserializeObject<ResponseExpedicionPedidoVenta>(Utils.RemplazaCadenaNullJson(await response.Content.ReadAsStringAsync()));
+                    var respuestaExpedicion = JsonConvert.DeserializeObject<ResponseExpedicionPedidoVenta>(Utils.RemplazaCadenaNullJson(await response.Content.ReadAsStringAsync()));
 
-                    return respuexpedicionpedido;
+                    return respuestaExpedicion;
 
 
                 }

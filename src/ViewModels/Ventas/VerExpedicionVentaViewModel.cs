@@ -63,17 +63,17 @@ namespace TorvaRen.SYDALOR.ViewModels.Ventas
                                 // replaced, because the grid is bound to this collection and the
                                 // setter would not be used.
                                 dataGridDatos.Clear();
-                                var result2 = await vs.GetLineasExpedidasTerminal(item.IDPedido);
-                                if (result2.IsSuccess) {
+                                var respuestaLineas = await vs.GetLineasExpedidasTerminal(item.IDPedido);
+                                if (respuestaLineas.IsSuccess) {
                                     // A null list leaves SinRegistros unchanged, while an empty
                                     // list sets it to true.
-                                    if (result2.Registros != null) {
-                                        if (result2.Registros.Count > 0) {
+                                    if (respuestaLineas.Registros != null) {
+                                        if (respuestaLineas.Registros.Count > 0) {
                                             // The second OrderBy replaces the first as the primary
                                             // key, so rows end up sorted only by IDArticulo.
                                             // OrderBy is stable, so rows with the same article
                                             // keep their IDPedido order.
-                                            var orderedList = result2.Registros.OrderBy(x => x.IDPedido).OrderBy(x => x.IDArticulo).ToObservableCollection();
+                                            var orderedList = respuestaLineas.Registros.OrderBy(x => x.IDPedido).OrderBy(x => x.IDArticulo).ToObservableCollection();
                                             for (int i = 0; i < orderedList.Count; i++) {
                                                 dataGridDatos.Add(orderedList[i]);
                                             }

@@ -266,15 +266,15 @@ namespace TorvaRen.SYDALOR.Views.Ventas
                             {
 
                                 //comprobar si el articulo introducido es el mismo
-                                string IDArticuloAntes = "";
+                                string idArticuloMatricula = "";
                                 string idArticuloActual = viewModel.pedidoLineaSeleccionado.IDArticulo; 
-                                IDArticuloAntes = res.StockArticulo[0].IDArticulo;
+                                idArticuloMatricula = res.StockArticulo[0].IDArticulo;
 
 
                                 // The article codes are compared case-insensitively. On a mismatch
                                 // every field filled from a previous scan is cleared, so no lot or
                                 // location from another article can be sent.
-                                if (idArticuloActual.ToUpper() != IDArticuloAntes.ToUpper())
+                                if (idArticuloActual.ToUpper() != idArticuloMatricula.ToUpper())
                                 {
                                     mostrarMensaje("La matrícula no corresponde con el artículo seleccionado", Color.Red);
                                     await Task.Delay(1);

@@ -96,19 +96,19 @@ namespace TorvaRen.SYDALOR.Views.Ventas
 
                 // Only data rows reach here; header, footer and group rows are filtered out by the
                 // ItemType check above.
-                PedidoVentaLinea selected_item = (PedidoVentaLinea)e.ItemData;
-                if (selected_item != null)
+                PedidoVentaLinea lineaPedido = (PedidoVentaLinea)e.ItemData;
+                if (lineaPedido != null)
                 {
                     // The detail page gets its own view model built from the tapped line and
                     // shares this page's navigation stack.
                     ExpedicionesDetalleLineaPage page = new ExpedicionesDetalleLineaPage()
                     {
-                        BindingContext = new ExpedicionesVentaViewModel(selected_item)
+                        BindingContext = new ExpedicionesVentaViewModel(lineaPedido)
                         {
                             Navigation = this.Navigation
                         },
                         Title = "Detalles Expedicion",
-                        IDAlmacen = selected_item.IDAlmacen
+                        IDAlmacen = lineaPedido.IDAlmacen
                     };
                     await Navigation.PushAsync(page);
                 }
@@ -170,17 +170,17 @@ namespace TorvaRen.SYDALOR.Views.Ventas
                 {
                     VentasService service = new VentasService();
                     // Confirms all processed lines at once; the call takes no order id.
-                    Helpers.ResponseExpedicionPedidoVenta repuesta = await service.SetTramitarLineasPedidoExpedicion();
-                    if (repuesta.IsSuccess)
+                    Helpers.ResponseExpedicionPedidoVenta respuestaTramite = await service.SetTramitarLineasPedidoExpedicion();
+                    if (respuestaTramite.IsSuccess)
                     {
-                        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Confirmacion", repuesta.Message, "OK");
+                        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Confirmacion", respuestaTramite.Message, "OK");
 
                         // A short yield after the alert before popping the page.
                         await System.Threading.Tasks.Task.Delay(1);
                         await Navigation.PopAsync();
                     }
                     else
-                        mostrarMensaje(repuesta.Message, Color.Red);
+                        mostrarMensaje(respuestaTramite.Message, Color.Red);
                 }
             }
         }

@@ -42,19 +42,19 @@ namespace TorvaRen.SYDALOR.Views.Ventas
                     viewModel.DataGridDatos.Clear();
 
                     VentasService _service = new VentasService();
-                    var _resConsultaPedidosVenta = await _service.GetLineasExpedidasTerminal(IDPedido);
-                    if (_resConsultaPedidosVenta.IsSuccess)
+                    var respuestaLineas = await _service.GetLineasExpedidasTerminal(IDPedido);
+                    if (respuestaLineas.IsSuccess)
                     {
                         // A successful response with null Registros leaves SinRegistros unchanged,
                         // though the list has already been cleared.
-                        if (_resConsultaPedidosVenta.Registros != null)
+                        if (respuestaLineas.Registros != null)
                         {
-                            if (_resConsultaPedidosVenta.Registros.Count > 0)
+                            if (respuestaLineas.Registros.Count > 0)
                             {
                                 // OrderBy is stable and the second call replaces the first key, so
                                 // lines end up sorted by IDArticulo, with ties keeping IDPedido
                                 // order.
-                                viewModel.DataGridDatos = _resConsultaPedidosVenta.Registros.OrderBy(x => x.IDPedido).OrderBy(x => x.IDArticulo).ToObservableCollection();
+                                viewModel.DataGridDatos = respuestaLineas.Registros.OrderBy(x => x.IDPedido).OrderBy(x => x.IDArticulo).ToObservableCollection();
                                 viewModel.SinRegistros = false;
                             }
                             else
@@ -65,7 +65,7 @@ namespace TorvaRen.SYDALOR.Views.Ventas
                     }
                     else
                     {
-                        mostrarMensaje(_resConsultaPedidosVenta.Message, Color.Red);
+                        mostrarMensaje(respuestaLineas.Message, Color.Red);
                         viewModel.SinRegistros = true;
                     }
                 }
