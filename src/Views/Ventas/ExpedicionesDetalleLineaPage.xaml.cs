@@ -427,11 +427,11 @@ namespace TorvaRen.SYDALOR.Views.Ventas
             // The progress overlay stays up until the back office has answered.
             using (new HUD("Registrando informacion, espere por favor..."))
             {
-                await InsertarLineaRecepcion();
+                await InsertarLineaExpedicion();
             }
         }
 
-        private async Task InsertarLineaRecepcion()
+        private async Task InsertarLineaExpedicion()
         {
             var idArticulo = viewModel.pedidoLineaSeleccionado.IDArticulo;
 
