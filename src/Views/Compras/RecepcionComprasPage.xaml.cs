@@ -311,8 +311,8 @@ namespace TorvaRen.SYDALOR.Views.Compras
         {
             if (e.ItemType == Syncfusion.ListView.XForms.ItemType.Record)
             {
-                var PedidoLinea = (PedidoLinea)e.ItemData;
-                if (PedidoLinea != null)
+                var lineaPedido = (PedidoLinea)e.ItemData;
+                if (lineaPedido != null)
                 {
                     // The note number is required before a line can be opened, because it is
                     // passed to the detail page along with the warehouse and the date. Text is
@@ -321,7 +321,7 @@ namespace TorvaRen.SYDALOR.Views.Compras
                     {
                         RecepcionComprasLineaPage PageDetalle = new RecepcionComprasLineaPage()
                         {
-                            BindingContext = new RecepcionCompraViewModel(PedidoLinea)
+                            BindingContext = new RecepcionCompraViewModel(lineaPedido)
                             {
                                 Navigation = Navigation
                             },
@@ -575,10 +575,10 @@ namespace TorvaRen.SYDALOR.Views.Compras
                     {
                         if (respuestaPedidos.InfoLinea.Count > 0)
                         {
-                            var Pedidos = respuestaPedidos.InfoLinea.ToObservableCollection();
+                            var lineas = respuestaPedidos.InfoLinea.ToObservableCollection();
                             // Lines are sorted by article description. SinRegistros false hides
                             // the empty-state panel bound in XAML.
-                            viewModel.DataGridDatos = Pedidos.OrderBy(x => x.DescArticulo).ToObservableCollection();
+                            viewModel.DataGridDatos = lineas.OrderBy(x => x.DescArticulo).ToObservableCollection();
                             viewModel.SinRegistros = false;
                         }
                         else
