@@ -63,12 +63,12 @@ namespace TorvaRen.SYDALOR.Views.Ventas
                     {
                         if (response.Lineas.Count > 0)
                         {
-                            System.Collections.ObjectModel.ObservableCollection<PedidoVentaLinea> item = response.Lineas.ToObservableCollection();
+                            System.Collections.ObjectModel.ObservableCollection<PedidoVentaLinea> lineas = response.Lineas.ToObservableCollection();
 
                             // The collection is replaced, not filled, so the list rebinds only if
                             // the view model raises a change for this property. Lines are shown in
                             // article description order.
-                            viewModel.LineasPedidosCollection = item.OrderBy(x => x.DescArticulo).ToObservableCollection();
+                            viewModel.LineasPedidosCollection = lineas.OrderBy(x => x.DescArticulo).ToObservableCollection();
 
                             viewModel.SinRegistros = false;
                         }

@@ -115,14 +115,14 @@ namespace TorvaRen.SYDALOR.Views.Ventas
                     // completes or throws.
                     using (new HUD("Cargando Pedido de Venta..."))
                     {
-                        var viewModel = new PedidoVentaViewModel(itemSelected)
+                        var detalleViewModel = new PedidoVentaViewModel(itemSelected)
                         {
                             Navigation = this.Navigation
                         };
 
                         PedidoVentaDetallePage appPage = new PedidoVentaDetallePage
                         {
-                            BindingContext = viewModel
+                            BindingContext = detalleViewModel
                         };
                         await Navigation.PushAsync(appPage);
                     }
