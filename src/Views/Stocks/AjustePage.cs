@@ -183,8 +183,8 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                         {
                             model.Lote = this.txtNSerie.Text;
                         }
-                        List<Ajuste> arBienes = new List<Ajuste>();
-                        arBienes.Add(model);
+                        List<Ajuste> lAjustes = new List<Ajuste>();
+                        lAjustes.Add(model);
 
                         StocksService ds = new StocksService();
                         bool bMatricula = false;
@@ -194,7 +194,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                         }
                         // The server call takes a list, but this screen always sends a single
                         // adjustment.
-                        ResponseAjuste respuesta = await ds.SetRealizarAjuste(arBienes, bMatricula);
+                        ResponseAjuste respuesta = await ds.SetRealizarAjuste(lAjustes, bMatricula);
                         if (respuesta.IsSuccess)
                         {
                             mostrarMensaje(respuesta.Message, Color.Green);

@@ -74,11 +74,11 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                 {
                     if (oResponseAlmacenes.Almacenes != null)
                     {
-                        var AlmacenesOrigenCollection2 = oResponseAlmacenes.Almacenes.ToObservableCollection();
+                        var almacenesSinOrdenar = oResponseAlmacenes.Almacenes.ToObservableCollection();
 
                         // The list is ordered by description before it replaces the bound
                         // collection, so the combo box shows the warehouses by name.
-                        viewModel.AlmacenesOrigenCollection = AlmacenesOrigenCollection2.OrderBy(x => x.DescAlmacen).ToObservableCollection();
+                        viewModel.AlmacenesOrigenCollection = almacenesSinOrdenar.OrderBy(x => x.DescAlmacen).ToObservableCollection();
                     }
                 }
                 else

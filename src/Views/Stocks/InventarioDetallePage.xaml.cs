@@ -164,10 +164,10 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             // If context menu not displayed, add it to layout and show it     
             if (!isContextMenuDisplayed)
             {
-                var selectedid = (Inventario)e.RowData;
-                if (selectedid != null)
+                var lineaPulsada = (Inventario)e.RowData;
+                if (lineaPulsada != null)
                 {
-                    iIDRegistro = selectedid.IDRegistro;
+                    iIDRegistro = lineaPulsada.IDRegistro;
 
                     relativeLayout.Children.Add(contextMenu);
                     isContextMenuDisplayed = true;

@@ -170,11 +170,11 @@ namespace TorvaRen.SYDALOR.Views.Stocks
 
                         StocksService stockService = new StocksService();
 
-                        ResponseInventario responseS = await stockService.SetLineaInventario(listInventario, false);
+                        ResponseInventario responseInsertar = await stockService.SetLineaInventario(listInventario, false);
 
-                        if (responseS.IsSuccess)
+                        if (responseInsertar.IsSuccess)
                         {
-                            mostrarMensaje(responseS.Message, Color.Green);
+                            mostrarMensaje(responseInsertar.Message, Color.Green);
                             // After a serial-number item is accepted, only the serial field is
                             // cleared. The item, quantity and flags stay, so the next serial of
                             // the same item can be scanned straight away.
@@ -192,7 +192,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                             // Any failure of the first send is treated as a possible clash with an
                             // earlier reading. The service's message is shown together with the
                             // overwrite question.
-                            bool answer = await DisplayAlert("Advertencia", responseS.Message + " ¿Quieres sobreescribir la lectura anterior?", "Aceptar", "Cancelar");
+                            bool answer = await DisplayAlert("Advertencia", responseInsertar.Message + " ¿Quieres sobreescribir la lectura anterior?", "Aceptar", "Cancelar");
                             if (answer)
                             {
                                 ResponseInventario responseOver = await stockService.SetLineaInventario(listInventario, answer);
@@ -783,9 +783,9 @@ namespace TorvaRen.SYDALOR.Views.Stocks
         {
             using (new HUD("Cargando Almacenes, espere por favor..."))
             {
-                var StockService = new StocksService();
+                var servicioStocks = new StocksService();
 
-                ResponseAlmacen response = await StockService.GetAlmacenes(String.Empty, false);
+                ResponseAlmacen response = await servicioStocks.GetAlmacenes(String.Empty, false);
 
                 if (response.IsSuccess)
                 {
@@ -811,9 +811,9 @@ namespace TorvaRen.SYDALOR.Views.Stocks
         {
             using (new HUD("Cargando Ubicaciones, espere por favor..."))
             {
-                var StockService = new StocksService();
+                var servicioStocks = new StocksService();
 
-                ResponseAlmacen response = await StockService.GetUbicacionesAlmacen(IDAlmacen, String.Empty, String.Empty);
+                ResponseAlmacen response = await servicioStocks.GetUbicacionesAlmacen(IDAlmacen, String.Empty, String.Empty);
 
                 if (response.IsSuccess)
                 {
