@@ -63,11 +63,7 @@ namespace TorvaRen.SYDALOR.ViewModels.Stocks
         /// is saved.
         /// </summary>
         private DateTime selectedDateInventario = DateTime.Now;
-        /// <summary>
-        /// The new modifier hides a member of the same name inherited from BaseViewModel. Code
-        /// using a BaseViewModel reference reaches the base member, not this one.
-        /// </summary>
-        public new DateTime SelectedDateInventario
+        public DateTime SelectedDateInventario
         {
             get
             {

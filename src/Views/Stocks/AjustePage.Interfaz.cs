@@ -13,7 +13,7 @@ using System.Runtime.CompilerServices;
 
 namespace TorvaRen.SYDALOR.Views.Stocks
 {
-    public partial class AjustePage : ContentPage  //Script simplificación Xaml
+    public partial class AjustePage : ContentPage
     {
         #region Instance Fields
 

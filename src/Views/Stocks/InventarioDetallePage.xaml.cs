@@ -220,8 +220,6 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                     using (new HUD($"Eliminando Registro, espere por favor..."))
                     {
 
-                        var viewModel = (InventarioViewModel)BindingContext;
-
                         var _apiService = new StocksService();
 
                         Helpers.Response responseInventario= await _apiService.SetEliminarRegistroInventario(iIDRegistro);
