@@ -62,17 +62,17 @@ namespace TorvaRen.SYDALOR.Views.Stocks
 
         private void txtMatricula_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string s_Codigo = string.Empty;
+            string sCaracterFinal = string.Empty;
             if (string.IsNullOrEmpty(e.NewTextValue) == false &&
                 e.NewTextValue.Length > 2)
             {
                 // Scanners end a read with a newline, so the last character is checked to trigger
                 // the block without pressing the button. Texts of two characters or fewer never
                 // trigger it.
-                s_Codigo = e.NewTextValue.Substring(e.NewTextValue.Length - 1, 1);
+                sCaracterFinal = e.NewTextValue.Substring(e.NewTextValue.Length - 1, 1);
             }
 
-            if (s_Codigo == "\n")
+            if (sCaracterFinal == "\n")
             {
                 realizarBloqueo();
             }
@@ -102,8 +102,8 @@ namespace TorvaRen.SYDALOR.Views.Stocks
 
             try
             {
-                string s_Codigo = sMatricula;
-                bool b_Matr = Utils.GetEsLeidaMatricula(s_Codigo);
+                string s_CodMatricula = sMatricula;
+                bool b_Matr = Utils.GetEsLeidaMatricula(s_CodMatricula);
                 if (b_Matr == false)
                 {
                     mostrarMensaje("El código leido no es una matricula.", Color.Red);
@@ -116,14 +116,14 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                 }
 
                 //Obtenemos identificador real de la matrícula
-                s_Codigo = Utils.GetMatriculaLimpia(s_Codigo);
+                s_CodMatricula = Utils.GetMatriculaLimpia(s_CodMatricula);
 
                 // The waiting indicator is disposed when the call finishes, including when the
                 // service throws.
                 using (var HUD = new HUD("Bloqueando Matricula, espere por favor..."))
                 {
                     var service = new StocksService();
-                    var response = await service.SetBloquearMatricula(s_Codigo, oRazon.CodigoBloqueo);
+                    var response = await service.SetBloquearMatricula(s_CodMatricula, oRazon.CodigoBloqueo);
                     if (response.IsSuccess)
                     {
                         mostrarMensaje(response.Message, Color.Green);

@@ -77,17 +77,17 @@ namespace TorvaRen.SYDALOR.Views.Stocks
 
         private void txtIDArticulo_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string sBusqueda = "";
+            string sCaracterFinal = "";
 
             if (!string.IsNullOrEmpty(e.NewTextValue) && e.NewTextValue.Length > 2)
             {
                 // Only the last character is checked, and only when the text is longer than two
                 // characters, so a scan ending in a newline starts the search without pressing
                 // Buscar.
-                sBusqueda = e.NewTextValue.Substring(e.NewTextValue.Length - 1,1);
+                sCaracterFinal = e.NewTextValue.Substring(e.NewTextValue.Length - 1,1);
             }
 
-            if (sBusqueda == "\n")
+            if (sCaracterFinal == "\n")
             {
                 realizarBusqueda();
             }
