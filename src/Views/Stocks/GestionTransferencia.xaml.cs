@@ -275,8 +275,8 @@ namespace TorvaRen.SYDALOR.Views.Stocks
         {
             using (new HUD("Cargando elementos gestionados, espere por favor..."))
             {
-                StocksService sTransferencia = new StocksService();
-                ResponseSolicitudesTransferenciaAlmacenada result = await sTransferencia.DescargarSolicitudesTransferencia(this.cmbNSolicitud.SelectedItem);
+                StocksService servicioStocks = new StocksService();
+                ResponseSolicitudesTransferenciaAlmacenada result = await servicioStocks.DescargarSolicitudesTransferencia(this.cmbNSolicitud.SelectedItem);
                 if (result.IsSuccess)
                 {
                     if (result.SolicitudesTransferencia != null)

@@ -53,15 +53,15 @@ namespace TorvaRen.SYDALOR.Views.Stocks
 
         private void txtMatricula_TextChanged(object sender, TextChangedEventArgs e)
         {
-            string name = "";
+            string sCaracterFinal = "";
             if (!String.IsNullOrEmpty(e.NewTextValue) && e.NewTextValue.Length > 2)
             {
-                name = e.NewTextValue.Substring(e.NewTextValue.Length - 1, 1);
+                sCaracterFinal = e.NewTextValue.Substring(e.NewTextValue.Length - 1, 1);
             }
             // A scanner that sends a newline leaves "\n" as the last character, which runs the
             // search without waiting for Completed. Texts of two characters or fewer never trigger
             // it.
-            if (name == "\n")
+            if (sCaracterFinal == "\n")
             {
                 realizarBusqueda();
             }
@@ -100,9 +100,9 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                         // empty lookup leaves no stale cards on screen.
                         viewModel.DataGridStock.Clear();
 
-                        var sgs = new Services.StocksService();
+                        var servicioStocks = new Services.StocksService();
 
-                        ResponseArticulo response = await sgs.GetInfoStockMatricula(sidMatricula, "");
+                        ResponseArticulo response = await servicioStocks.GetInfoStockMatricula(sidMatricula, "");
 
                         if (response.IsSuccess)
                         {
