@@ -294,14 +294,14 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                                 // Destination locations are loaded for the whole target warehouse,
                                 // with no item or lot filter, before the lot is known.
                                 await RellenarUbicaciones(cmbAlmacenDestino.SelectedValue.ToString(), false, string.Empty, string.Empty);
-                                string sTxtCodBarras2 = await Utils.GetTrozoCodigoBarras(sTxtCodBarras, "10"); //sacamos el lote, si nos viene del codigo de barras ponemos el lote.
+                                string sLoteArticulo = await Utils.GetTrozoCodigoBarras(sTxtCodBarras, "10"); //sacamos el lote, si nos viene del codigo de barras ponemos el lote.
                                 // When the barcode carries no lot, the lot area is still shown and
                                 // the user types it. txtLote_Completed then loads the origin
                                 // locations.
-                                if (sTxtCodBarras2 != string.Empty)
+                                if (sLoteArticulo != string.Empty)
                                 {
-                                    txtLote.Text = sTxtCodBarras2;
-                                    await RellenarUbicaciones(cmbAlmacenOrigen.SelectedValue.ToString(), true, sCodArticulo, sTxtCodBarras2); //rellenar ubicaciones con el articulo - lote.
+                                    txtLote.Text = sLoteArticulo;
+                                    await RellenarUbicaciones(cmbAlmacenOrigen.SelectedValue.ToString(), true, sCodArticulo, sLoteArticulo); //rellenar ubicaciones con el articulo - lote.
                                     if (viewModel.UbicacionesOrigenCollection.Count == 0)
                                     {
                                         mostrarMensaje("No existen ubicaciones en el almacen de origen para el lote especificado.", Color.Red);
@@ -431,13 +431,13 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                             bArticuloPorLotes = true;
                             bArticuloPorNSerie = false;
                           
-                            string sTxtCodBarras2 = response.StockArticulo[0].Lote; //sacamos el lote, si nos viene del codigo de barras ponemos el lote.
-                            if (sTxtCodBarras2 != string.Empty)
+                            string sLoteArticulo = response.StockArticulo[0].Lote; //sacamos el lote, si nos viene del codigo de barras ponemos el lote.
+                            if (sLoteArticulo != string.Empty)
                             {
-                                txtLote.Text = sTxtCodBarras2;
+                                txtLote.Text = sLoteArticulo;
                                 // Origin locations are looked up with the warehouse and item from
                                 // the plate response, not from the combos.
-                                await RellenarUbicaciones(response.StockArticulo[0].IDAlmacen, true, response.StockArticulo[0].IDArticulo, sTxtCodBarras2); //rellenar ubicaciones con el articulo - lote.
+                                await RellenarUbicaciones(response.StockArticulo[0].IDAlmacen, true, response.StockArticulo[0].IDArticulo, sLoteArticulo); //rellenar ubicaciones con el articulo - lote.
                                 if (viewModel.UbicacionesOrigenCollection.Count == 0)
                                 {
                                     mostrarMensaje("No existen ubicaciones en el almacen de origen para el lote especificado.", Color.Red);
@@ -838,15 +838,15 @@ namespace TorvaRen.SYDALOR.Views.Stocks
                             }
                             transferencia.NSeries = listaNSeries;
                         }
-                        List<TransferenciaAlmacen> litaTransferencias = new List<TransferenciaAlmacen>();
-                        litaTransferencias.Add(transferencia);
+                        List<TransferenciaAlmacen> listaTransferencias = new List<TransferenciaAlmacen>();
+                        listaTransferencias.Add(transferencia);
                         StocksService StocksService = new StocksService();
                         bool bEsXMatricula = false;
                         if (sGestionPorMatricula == "1")
                         {
                             bEsXMatricula = true;
                         }
-                        ResponseTransferencia response = await StocksService.SetTransferenciaAlmacenes(litaTransferencias,bEsXMatricula); //llamamos al servicio para realizar la transferencia.
+                        ResponseTransferencia response = await StocksService.SetTransferenciaAlmacenes(listaTransferencias,bEsXMatricula); //llamamos al servicio para realizar la transferencia.
                         if (response.IsSuccess)
                         {
                             mostrarMensaje(response.Message, Color.Green); //si fue todo bien, mostramos mensaje correcto y reseteamos, volvemos a empezar.
