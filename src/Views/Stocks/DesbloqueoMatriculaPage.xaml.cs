@@ -62,7 +62,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
 
         async void realizarDesbloqueo()
         {
-            string ssCadena = txtMatricula.Text;
+            string ssMatricula = txtMatricula.Text;
 
             // Both combos must have a selection before the code is checked, so the code text is
             // kept when one is missing.
@@ -85,9 +85,9 @@ namespace TorvaRen.SYDALOR.Views.Stocks
 
             // Scanners may append a CR/LF. It is stripped before the empty check, so a scan that
             // is only a line break counts as no code.
-            ssCadena = ssCadena.Replace("\r\n", "");
+            ssMatricula = ssMatricula.Replace("\r\n", "");
 
-            if (ssCadena == string.Empty)
+            if (ssMatricula == string.Empty)
             {
                 mostrarMensaje("Introduzca Matricula a Desbloquear", Color.Red);
                 txtMatricula.Focus();
@@ -110,7 +110,7 @@ namespace TorvaRen.SYDALOR.Views.Stocks
             {
                 try
                 {
-                    string Matricula = ssCadena;
+                    string Matricula = ssMatricula;
                     string Almacen = ssAlmacen;
                     string Ubicacion = ssUbicacion;
 
