@@ -110,7 +110,7 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
         private async void listViewMateriales_ItemTapped(object sender, Syncfusion.ListView.XForms.ItemTappedEventArgs e)
         {
             // Taps do nothing unless the global parameter IBOFPREMAT is "1".
-            if (Utils.GetValorParametroGlobal(Configuracion.cnPARAM_OrdenesFabFuncionPreparaMateriales) != "1")
+            if (Utils.GetValorParametroGlobal("IBOFPREMAT") != "1")
                 return;
             else
             {

@@ -106,7 +106,7 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
         {
             // Tapping only opens details when global parameter IBOFPREMAT is "1"; otherwise taps
             // do nothing.
-            if (Helpers.Utils.GetValorParametroGlobal(Helpers.Configuracion.cnPARAM_OrdenesFabFuncionPreparaMateriales) == "1")
+            if (Helpers.Utils.GetValorParametroGlobal("IBOFPREMAT") == "1")
             {
                 // Ignores taps on non-record rows such as headers or group headers.
                 if (e.ItemType == ItemType.Record)

@@ -110,7 +110,7 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
         {
             // Dispatch is enabled only when the global parameter is exactly "1"; any other value,
             // including a missing one, ignores taps.
-            if (Utils.GetValorParametroGlobal(Configuracion.cnPARAM_OrdenesFabFuncionPreparaMateriales) != "1")
+            if (Utils.GetValorParametroGlobal("IBOFPREMAT") != "1")
             {
                 return;
             }

@@ -29,7 +29,7 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
             // Selection mode starts as Multiple in the XAML; unless the global parameter is
             // exactly "1", it is cut back to single selection, so grouped materials are offered
             // only when that setting is on.
-            if (Utils.GetValorParametroGlobal(Configuracion.cnPARAM_OrdenesFabAgrupacionMaterialesEnPrepara) != "1")
+            if (Utils.GetValorParametroGlobal("IBOFAGRUMT") != "1")
                 listView.SelectionMode = Syncfusion.ListView.XForms.SelectionMode.SingleDeselect;
         }
 
@@ -43,7 +43,7 @@ namespace TorvaRen.SYDALOR.Views.Fabricacion
             // This must match the check in the constructor. The Aceptar button reads
             // SelectedItems, and it only makes sense while the list still allows multiple
             // selection.
-            if (Utils.GetValorParametroGlobal(Configuracion.cnPARAM_OrdenesFabAgrupacionMaterialesEnPrepara) == "1")
+            if (Utils.GetValorParametroGlobal("IBOFAGRUMT") == "1")
                 ToolbarItems.Add(GetAceptarToolBarItem());
         }
         ToolbarItem GetRefreshToolBarItem()
