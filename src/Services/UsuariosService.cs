@@ -22,9 +22,9 @@ namespace TorvaRen.SYDALOR.Services
             { 
                 var request = new Request();
 
-                var requesString = JsonConvert.SerializeObject(request);
+                var requestString = JsonConvert.SerializeObject(request);
 
-                var content = new StringContent(requesString, Encoding.UTF8, "application/json");
+                var content = new StringContent(requestString, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient();
 
@@ -35,9 +35,9 @@ namespace TorvaRen.SYDALOR.Services
                 client.DefaultRequestHeaders.Add("Password", password);
                 client.DefaultRequestHeaders.Add("ApiKey", "YOUR_API_KEY");
 
-                Configuracion LeecConfig = new Configuracion(); 
+                Configuracion configuracionApi = new Configuracion(); 
 
-                var urlApi = @$"{LeecConfig.URLServicioAPI()}/API.asmx/{"GetAcceso"}";
+                var urlApi = @$"{configuracionApi.URLServicioAPI()}/API.asmx/{"GetAcceso"}";
 
                 var response = await client.GetAsync(urlApi);
 
@@ -82,9 +82,9 @@ namespace TorvaRen.SYDALOR.Services
             {
                 var request = new Request();
 
-                var requesString = JsonConvert.SerializeObject(request);
+                var requestString = JsonConvert.SerializeObject(request);
 
-                var content = new StringContent(requesString, Encoding.UTF8, "application/json");
+                var content = new StringContent(requestString, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient();
 
@@ -93,9 +93,9 @@ namespace TorvaRen.SYDALOR.Services
 
                 client.DefaultRequestHeaders.Add("ApiKey", "YOUR_API_KEY");
 
-                Configuracion LeecConfig = new Configuracion();
+                Configuracion configuracionApi = new Configuracion();
 
-                var urlApi = @$"{LeecConfig.URLServicioAPI()}/API.asmx/{"GetVersionAPI"}";
+                var urlApi = @$"{configuracionApi.URLServicioAPI()}/API.asmx/{"GetVersionAPI"}";
 
                 var response = await client.GetAsync(urlApi);
 

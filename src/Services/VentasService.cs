@@ -20,9 +20,9 @@ namespace TorvaRen.SYDALOR.Services
 
                 var request = new Request();
 
-                var requesString = JsonConvert.SerializeObject(request);
+                var requestString = JsonConvert.SerializeObject(request);
 
-                var content = new StringContent(requesString, Encoding.UTF8, "application/json");
+                var content = new StringContent(requestString, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient() { DefaultRequestHeaders = { { "ApiKey", "YOUR_API_KEY" } } }; 
 
@@ -35,8 +35,8 @@ namespace TorvaRen.SYDALOR.Services
                 client.DefaultRequestHeaders.Add("VersionDispositivo", Utils.GetVersionDispositivo().ToString());
 
 
-                Configuracion LeecConfig = new Configuracion();
-                var cadenaAPI = @$"{LeecConfig.URLServicioAPI()}/API.asmx/{"GetPedidosVenta"}";
+                Configuracion configuracionApi = new Configuracion();
+                var cadenaAPI = @$"{configuracionApi.URLServicioAPI()}/API.asmx/{"GetPedidosVenta"}";
                 
                 if (verSoloConLineasPendientes)
                 {
@@ -54,7 +54,7 @@ namespace TorvaRen.SYDALOR.Services
                 }
                 else
                 {
-                    Crashes.TrackError(new Exception("VentasService # GetPedidos # " + cadenaAPI + " # " + requesString + " # " + response.StatusCode.ToString() + " # " + response.RequestMessage?.RequestUri ));
+                    Crashes.TrackError(new Exception("VentasService # GetPedidos # " + cadenaAPI + " # " + requestString + " # " + response.StatusCode.ToString() + " # " + response.RequestMessage?.RequestUri ));
 
                     var resultado = new ResponsePedidoVenta();
 
@@ -86,9 +86,9 @@ namespace TorvaRen.SYDALOR.Services
 
                 var request = new Request();
 
-                var requesString = JsonConvert.SerializeObject(request);
+                var requestString = JsonConvert.SerializeObject(request);
 
-                var content = new StringContent(requesString, Encoding.UTF8, "application/json");
+                var content = new StringContent(requestString, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient();
 
@@ -103,9 +103,9 @@ namespace TorvaRen.SYDALOR.Services
                 client.DefaultRequestHeaders.Add("VersionDispositivo", Utils.GetVersionDispositivo().ToString());
 
 
-                Configuracion LeecConfig = new Configuracion();
+                Configuracion configuracionApi = new Configuracion();
 
-                var cadenaAPI = @$"{LeecConfig.URLServicioAPI()}/API.asmx/{"GetPedidoVentaLineas"}?IDPedido="+ iIDPedido.ToString();
+                var cadenaAPI = @$"{configuracionApi.URLServicioAPI()}/API.asmx/{"GetPedidoVentaLineas"}?IDPedido="+ iIDPedido.ToString();
 
                 if (bVerTodasLasLineas)
                 {
@@ -126,7 +126,7 @@ namespace TorvaRen.SYDALOR.Services
                 }
                 else
                 {
-                    Crashes.TrackError(new Exception("VentasService # GetLineasPedido # " + cadenaAPI + " # " + requesString + " # " + response.StatusCode.ToString() + " # " + response.RequestMessage?.RequestUri));
+                    Crashes.TrackError(new Exception("VentasService # GetLineasPedido # " + cadenaAPI + " # " + requestString + " # " + response.StatusCode.ToString() + " # " + response.RequestMessage?.RequestUri));
 
                     var resultado = new ResponseLineasPedidoVenta();
 
@@ -156,9 +156,9 @@ namespace TorvaRen.SYDALOR.Services
 
                 var request = new Request();
 
-                var requesString = JsonConvert.SerializeObject(request);
+                var requestString = JsonConvert.SerializeObject(request);
 
-                var content = new StringContent(requesString, Encoding.UTF8, "application/json");
+                var content = new StringContent(requestString, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient() { DefaultRequestHeaders = { { "ApiKey", "YOUR_API_KEY" } } };
 
@@ -171,9 +171,9 @@ namespace TorvaRen.SYDALOR.Services
                 client.DefaultRequestHeaders.Add("VersionDispositivo", Utils.GetVersionDispositivo().ToString());
 
 
-                Configuracion LeecConfig = new Configuracion();
+                Configuracion configuracionApi = new Configuracion();
 
-                var cadenaAPI = @$"{LeecConfig.URLServicioAPI()}/API.asmx/{"GetLineasExpedidasVentaTerminal"}";
+                var cadenaAPI = @$"{configuracionApi.URLServicioAPI()}/API.asmx/{"GetLineasExpedidasVentaTerminal"}";
 
                 cadenaAPI = cadenaAPI + "?IDPedido=" + IDPedido.ToString();
 
@@ -186,7 +186,7 @@ namespace TorvaRen.SYDALOR.Services
                 }
                 else
                 {
-                    Crashes.TrackError(new Exception("VentasService # GetLineasExpedidasTerminal # " + cadenaAPI + " # " + requesString + " # " + response.StatusCode.ToString() + " # " + response.RequestMessage?.RequestUri));
+                    Crashes.TrackError(new Exception("VentasService # GetLineasExpedidasTerminal # " + cadenaAPI + " # " + requestString + " # " + response.StatusCode.ToString() + " # " + response.RequestMessage?.RequestUri));
 
                     var resultado = new ResponseExpedicionPedidoVenta();
 
@@ -219,9 +219,9 @@ namespace TorvaRen.SYDALOR.Services
 
                 var request = new Request();
 
-                var requesString = JsonConvert.SerializeObject(request);
+                var requestString = JsonConvert.SerializeObject(request);
 
-                var content = new StringContent(requesString, Encoding.UTF8, "application/json");
+                var content = new StringContent(requestString, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient();
 
@@ -236,10 +236,10 @@ namespace TorvaRen.SYDALOR.Services
                 client.DefaultRequestHeaders.Add("VersionDispositivo", Utils.GetVersionDispositivo().ToString());
 
 
-                Configuracion LeecConfig = new Configuracion();
+                Configuracion configuracionApi = new Configuracion();
 
 
-                var cadenaAPI = @$"{LeecConfig.URLServicioAPI()}/API.asmx/{"SetEliminarLineasExpedicionTerminal"}?IDRegistro={iRegistro}";
+                var cadenaAPI = @$"{configuracionApi.URLServicioAPI()}/API.asmx/{"SetEliminarLineasExpedicionTerminal"}?IDRegistro={iRegistro}";
 
                 var response = await client.GetAsync(cadenaAPI);
 
@@ -254,7 +254,7 @@ namespace TorvaRen.SYDALOR.Services
                 }
                 else
                 {
-                    Crashes.TrackError(new Exception("VentasService # SetEliminarLineasExpedicionTerminal # " + cadenaAPI + " # " + requesString + " # " + response.StatusCode.ToString() + " # " + response.RequestMessage?.RequestUri));
+                    Crashes.TrackError(new Exception("VentasService # SetEliminarLineasExpedicionTerminal # " + cadenaAPI + " # " + requestString + " # " + response.StatusCode.ToString() + " # " + response.RequestMessage?.RequestUri));
 
                     var resultado = new ResponseExpedicionPedidoVenta(); 
 
@@ -286,9 +286,9 @@ namespace TorvaRen.SYDALOR.Services
 
                 var request = new Request();
 
-                var requesString = JsonConvert.SerializeObject(request);
+                var requestString = JsonConvert.SerializeObject(request);
 
-                var content = new StringContent(requesString, Encoding.UTF8, "application/json");
+                var content = new StringContent(requestString, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient() { DefaultRequestHeaders = { { "ApiKey", "YOUR_API_KEY" } } };
 
@@ -301,9 +301,9 @@ namespace TorvaRen.SYDALOR.Services
                 client.DefaultRequestHeaders.Add("VersionDispositivo", Utils.GetVersionDispositivo().ToString());
 
 
-                Configuracion LeecConfig = new Configuracion();
+                Configuracion configuracionApi = new Configuracion();
 
-                var cadenaAPI = @$"{LeecConfig.URLServicioAPI()}/API.asmx/{"SetMarcarTramitadasLineasExpedicionTerminal"}";
+                var cadenaAPI = @$"{configuracionApi.URLServicioAPI()}/API.asmx/{"SetMarcarTramitadasLineasExpedicionTerminal"}";
 
                 var response = await client.GetAsync(cadenaAPI);
 
@@ -317,7 +317,7 @@ namespace TorvaRen.SYDALOR.Services
                 }
                 else
                 {
-                    Crashes.TrackError(new Exception("VentasService # SetTramitarLineasPedidoExpedicion # " + cadenaAPI + " # " + requesString + " # " + response.StatusCode.ToString() + " # " + response.RequestMessage?.RequestUri));
+                    Crashes.TrackError(new Exception("VentasService # SetTramitarLineasPedidoExpedicion # " + cadenaAPI + " # " + requestString + " # " + response.StatusCode.ToString() + " # " + response.RequestMessage?.RequestUri));
 
                     var resultado = new ResponseExpedicionPedidoVenta();
 
@@ -350,9 +350,9 @@ namespace TorvaRen.SYDALOR.Services
                 var request = new RequestExpedicionLineaVenta();
                 request.LineaExpedicion = lineasExpedicionVenta;
 
-                var requesString = JsonConvert.SerializeObject(request);
+                var requestString = JsonConvert.SerializeObject(request);
 
-                var content = new StringContent(requesString, Encoding.UTF8, "application/json");
+                var content = new StringContent(requestString, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient() { DefaultRequestHeaders = { { "ApiKey", "YOUR_API_KEY" } } };
 
@@ -365,9 +365,9 @@ namespace TorvaRen.SYDALOR.Services
                 client.DefaultRequestHeaders.Add("VersionDispositivo", Utils.GetVersionDispositivo().ToString());
 
 
-                Configuracion LeecConfig = new Configuracion();
+                Configuracion configuracionApi = new Configuracion();
 
-                var cadenaAPI = @$"{LeecConfig.URLServicioAPI()}/API.asmx/{"SetInsertarLineaExpedicionVenta"}";
+                var cadenaAPI = @$"{configuracionApi.URLServicioAPI()}/API.asmx/{"SetInsertarLineaExpedicionVenta"}";
 
                 if (lineasExpedicionVenta.Count > 0)
                 {
@@ -391,7 +391,7 @@ namespace TorvaRen.SYDALOR.Services
                 }
                 else
                 {
-                    Crashes.TrackError(new Exception("VentasService # SetLineaPedidoExpedicion # " + cadenaAPI + " # " + requesString + " # " + response.StatusCode.ToString() + " # " + response.RequestMessage?.RequestUri));
+                    Crashes.TrackError(new Exception("VentasService # SetLineaPedidoExpedicion # " + cadenaAPI + " # " + requestString + " # " + response.StatusCode.ToString() + " # " + response.RequestMessage?.RequestUri));
 
                     var resultado = new ResponseExpedicionPedidoVenta();
 
@@ -422,9 +422,9 @@ namespace TorvaRen.SYDALOR.Services
 
                 var request = new Request();
 
-                var requesString = JsonConvert.SerializeObject(request);
+                var requestString = JsonConvert.SerializeObject(request);
 
-                var content = new StringContent(requesString, Encoding.UTF8, "application/json");
+                var content = new StringContent(requestString, Encoding.UTF8, "application/json");
 
                 var client = new HttpClient();
 
@@ -439,9 +439,9 @@ namespace TorvaRen.SYDALOR.Services
                 client.DefaultRequestHeaders.Add("VersionDispositivo", Utils.GetVersionDispositivo().ToString());
 
 
-                Configuracion LeecConfig = new Configuracion();
+                Configuracion configuracionApi = new Configuracion();
 
-                var cadenaAPI = @$"{LeecConfig.URLServicioAPI()}/API.asmx/{"GetPedidoVentaLineaArticulo"}?IDArticulo={Uri.EscapeDataString(sIDArticulo)}&IDPedido={iIDPedido}";
+                var cadenaAPI = @$"{configuracionApi.URLServicioAPI()}/API.asmx/{"GetPedidoVentaLineaArticulo"}?IDArticulo={Uri.EscapeDataString(sIDArticulo)}&IDPedido={iIDPedido}";
 
                 var response = await client.GetAsync(cadenaAPI);
 
@@ -456,7 +456,7 @@ namespace TorvaRen.SYDALOR.Services
                 }
                 else
                 {
-                    Crashes.TrackError(new Exception("VentasService # GetInfoLineaPedidos # " + cadenaAPI + " # " + requesString + " # " + response.StatusCode.ToString() + " # " + response.RequestMessage?.RequestUri));
+                    Crashes.TrackError(new Exception("VentasService # GetInfoLineaPedidos # " + cadenaAPI + " # " + requestString + " # " + response.StatusCode.ToString() + " # " + response.RequestMessage?.RequestUri));
 
 
                     var resultado = new ResponseLineasPedidoVenta();
