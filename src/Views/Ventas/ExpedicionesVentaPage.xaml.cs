@@ -66,19 +66,19 @@ namespace TorvaRen.SYDALOR.Views.Ventas
             }
             else
             {
-                var PedidosVenta = obj as PedidoVenta;
+                var pedidoFiltrado = obj as PedidoVenta;
 
                 // Writes an empty string back into the order itself, so a missing customer order
                 // number passes the Contains test and later shows as blank.
-                if (PedidosVenta.PedidoCliente == null)
+                if (pedidoFiltrado.PedidoCliente == null)
                 {
-                    PedidosVenta.PedidoCliente = string.Empty;
+                    pedidoFiltrado.PedidoCliente = string.Empty;
                 }
 
                 // Matching ignores case on both sides and accepts a hit in any of the three
                 // fields. For example, "ab" keeps an order whose customer name is "LABORATORIOS".
-                if (PedidosVenta.NPedido.ToLower().Contains(searchBar.Text.ToLower())
-                    || PedidosVenta.DescCliente.ToLower().Contains(searchBar.Text.ToLower()) || PedidosVenta.PedidoCliente.ToLower().Contains(searchBar.Text.ToLower()))
+                if (pedidoFiltrado.NPedido.ToLower().Contains(searchBar.Text.ToLower())
+                    || pedidoFiltrado.DescCliente.ToLower().Contains(searchBar.Text.ToLower()) || pedidoFiltrado.PedidoCliente.ToLower().Contains(searchBar.Text.ToLower()))
                 {
                     return true;
                 }

@@ -83,19 +83,19 @@ namespace TorvaRen.SYDALOR.Views.Ventas
             if (searchBar == null || searchBar.Text == null)
                 return true;
 
-            PedidoVenta items = obj as PedidoVenta;
+            PedidoVenta pedidoFiltrado = obj as PedidoVenta;
 
             // A null customer order reference becomes an empty string so the ToLower call below
             // does not throw. This writes into the bound item itself. NPedido and DescCliente get
             // no such guard.
-            if (items.PedidoCliente == null)
-                items.PedidoCliente = string.Empty;
+            if (pedidoFiltrado.PedidoCliente == null)
+                pedidoFiltrado.PedidoCliente = string.Empty;
 
             // Case-insensitive substring match on order number, customer name or customer order
             // reference: "ab" matches "AB-12".
-            if ((items.NPedido.ToLower().Contains(searchBar.Text.ToLower()))
-                || (items.DescCliente.ToLower().Contains(searchBar.Text.ToLower()))
-                || (items.PedidoCliente.ToLower().Contains(searchBar.Text.ToLower())))
+            if ((pedidoFiltrado.NPedido.ToLower().Contains(searchBar.Text.ToLower()))
+                || (pedidoFiltrado.DescCliente.ToLower().Contains(searchBar.Text.ToLower()))
+                || (pedidoFiltrado.PedidoCliente.ToLower().Contains(searchBar.Text.ToLower())))
                 return true;
             else
                 return false;
